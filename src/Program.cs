@@ -1,0 +1,53 @@
+using System;
+using System.IO;
+using System.Reflection;
+using System.Threading;
+using Avalonia;
+using ULauncher.ViewModels;
+using Accounts = ULauncher.Actions.Accounts;
+
+namespace ULauncher;
+
+/// <summary>
+///     The main class for the application.
+/// </summary>
+internal static class Program
+{
+    public static DateTime StartTime { get; } = DateTime.Now;
+
+    [STAThread]
+    public static void Main(string[] args)
+    {
+        // setup data directory
+        string dataDir
+            = Path.Combine(
+                Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData),
+                Assembly.GetEntryAssembly()!.GetName().Name!);
+        if (!Directory.Exists(dataDir))
+            Directory.CreateDirectory(dataDir);
+
+        // setup credentials
+        Transfer.LoadSessionFiles(dataDir);
+        Accounts.HandleArgs(args);
+
+        // Start the app
+        // Note that we have to run the builder in another thread because Avalonia is stupid and
+        // takes the first chance to hijack the projects main method. Therefore, the Main method wouldn't run
+        // at the supposed point from the programmer's intuition.
+        ManualResetEvent sync = new(false);
+        new Thread(() => BuildAvaloniaApp().StartWithClassicDesktopLifetime(args)).Start();
+
+        // We must resume the Main method when all loading is completely done.
+        App.LoadFinished += (_, _) => sync.Set();
+        sync.WaitOne();
+    }
+
+    /// <summary>
+    ///     Avalonia configuration, don't remove; also used by visual designer.
+    /// </summary>
+    public static AppBuilder BuildAvaloniaApp()
+        => AppBuilder.Configure<App>()
+           .UsePlatformDetect()
+           .WithInterFont()
+           .LogToTrace();
+}

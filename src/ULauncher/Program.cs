@@ -1,0 +1,76 @@
+using System;
+using System.IO;
+using System.Runtime.InteropServices;
+using System.Diagnostics;
+using Avalonia;
+using ULauncher.Services.Version_Services;
+using Velopack;
+using System.Net.Http;
+using System.Runtime;
+using System.IO.Compression;
+
+namespace ULauncher;
+sealed class Program
+{
+
+    [DllImport("user32.dll", EntryPoint = "MessageBox", CharSet = CharSet.Auto, SetLastError = true)]
+    public static extern int MessageBox(IntPtr hWnd, string text, string caption, uint type);
+    // Initialization code. Don't use any Avalonia, third-party APIs or any
+    // SynchronizationContext-reliant code before AppMain is called: things aren't initialized
+    // yet and stuff might break.
+    [STAThread]
+    public static void Main(string[] args)
+    {
+        VelopackApp.Build().Run();
+
+        BuildAvaloniaApp()
+            .StartWithClassicDesktopLifetime(args);
+    }
+
+private static void InstallRedistributable()
+{
+    try
+    {
+        string downloadUrl = "https://aka.ms/vs/17/release/vc_redist.x64.exe";
+        string tempPath = Path.Combine(Path.GetTempPath(), "vc_redist.x64.exe");
+        
+        using (HttpClient httpClient = new HttpClient())
+        {
+            HttpResponseMessage response = httpClient.GetAsync(downloadUrl).GetAwaiter().GetResult();
+            using (FileStream fileStream = new FileStream(tempPath, FileMode.Create))
+            {
+                response.Content.CopyToAsync(fileStream).GetAwaiter().GetResult();
+            }
+        }
+
+        ProcessStartInfo startInfo = new ProcessStartInfo
+        {
+            FileName = tempPath,
+            Arguments = "/install /passive /norestart",
+            UseShellExecute = true,
+            Verb = "runas"
+        };
+        
+        Process.Start(startInfo)?.WaitForExit();
+        
+        MessageBox(IntPtr.Zero, 
+                  "Installation completed. Please restart the application.",
+                  "Dependency Installed",
+                  0x00000040);
+    }
+    catch (Exception ex)
+    {
+        MessageBox(IntPtr.Zero, 
+                  $"Failed to install dependency: {ex.Message}\nPlease install Microsoft Visual C++ Redistributable (x64) manually.",
+                  "Installation Failed",
+                  0x00000010);
+    }
+}
+
+    // Avalonia configuration, don't remove; also used by visual designer.
+    public static AppBuilder BuildAvaloniaApp()
+        => AppBuilder.Configure<App>()
+            .UsePlatformDetect()
+            .WithInterFont()
+            .LogToTrace();
+}

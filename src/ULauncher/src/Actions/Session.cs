@@ -1,0 +1,132 @@
+using System;
+using System.IO;
+using System.Net.Http;
+using System.Text.Json;
+using Velopack;
+using Velopack.Sources;
+
+namespace ULauncher;
+
+public static partial class Actions
+{
+    public record AppVersion
+    {
+        public string? Version { get; init; }
+        public string? Branch { get; init; }
+
+        public AppVersion(string? version, string? branch)
+        {
+            Version = version;
+            Branch = branch;
+        }
+    }
+
+    private static string VersionMetadataPath
+    {
+        get
+        {
+            string appData = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
+            if (!Directory.Exists(Path.Join(appData, APP_NAME!)))
+                Directory.CreateDirectory(Path.Join(appData, APP_NAME!));
+            return Path.Join(appData, APP_NAME!, "version");
+        }
+    }
+
+    public static void CheckForUpdates(bool force = false)
+    {
+        if (!force && _FetchingReleasesTime + TimeSpan.FromHours(1) > DateTime.Now)
+            return;
+
+        // check for updates
+        NowFetchingReleases = true;
+        _FetchingReleasesTime = DateTime.Now;
+        FetchReleases();
+        return;
+
+        void FetchReleases()
+        {
+            Http _client = new();
+
+            async void OnSuccess(string response)
+            {
+                Release[] releases = JsonSerializer.Deserialize<Release[]>(response) ?? [];
+
+                if (Globals.DEBUG)
+                {
+                    Release release = releases[0];
+
+                    ReleaseEntry asset = new(
+                        "sha123",
+                        release.FileSize,
+                        release.Url,
+                        release.DisplayString,
+                        release.Channel,
+                        "6.0.0",
+                        release.Version);
+
+                    LatestRelease = new UpdateInfo(asset, [], asset);
+                }
+                else
+                {
+                    VelopackAsset[] assets = [.. releases.Select(r =>
+                        VelopackAsset.FromDto(r.Identifier, r.Version, r.FileSize, r.Url, r.Url, type: VelopackAssetType.Full))];
+
+                    // create the update info
+                    GithubSource _source = new(
+                        $"https://api.github.com/repos/{GIT_USER!}/{GIT_REPO!}",
+                        null,
+                        false);
+
+                    UpdateManager _manager = new(_source);
+                    LatestRelease = new UpdateInfo
+                    (
+                        _manager.CurrentVersion?.BaseVersion is not null
+                            ? new VelopackAsset
+                            {
+                                Version = _manager.CurrentVersion.BaseVersion,
+                                Type = VelopackAssetType.Full,
+                                TargetFrameworkVersion = "6.0.0"
+                            }
+                            : null,
+                        [],
+                        assets.Last(x => string.Equals(x.Channel, Globals.ReleaseChannel, StringComparison.OrdinalIgnoreCase))
+                    );
+                }
+
+                // eventually retrieve version and branch info from storage - done after an update to persist version number
+                string version = LatestRelease.TargetFullRelease.Version.ToString();
+                string channel = LatestRelease.TargetFullRelease.Channel;
+
+                if (!string.IsNullOrEmpty(await IOManager.TryReadTextAsync(VersionMetadataPath)))
+                {
+                    string response2 = await IOManager.TryReadTextAsync(VersionMetadataPath);
+                    AppVersion? av = JsonSerializer.Deserialize<AppVersion>(response2);
+
+                    if (av is not null)
+                    {
+                        version = av.Version!;
+                        channel = av.Branch!;
+                    }
+                }
+
+                // set latest beta version
+                LatestBetaRelease = releases.LastOrDefault(x => x.Version.EndsWith("b"));
+
+                int dashIndex = version.IndexOf('-');
+                Semver v = new(dashIndex >= 0 ? version[..dashIndex] : version);
+                if (LatestRelease?.IsNewerThan(v) == true)
+                {
+                    IsUpToDate = false;
+                    HomePage.Instance?.UpdateButtonState();
+
+                    UpdateActions.DownloadUpdates();
+                }
+
+                NowFetchingReleases = false;
+                FetchFinished.Invoke(null, EventArgs.Empty);
+            }
+
+            _client.SendRequest(APIEndpoint.Releases, onSuccess: OnSuccess);
+        }
+    }
+}
