@@ -3,7 +3,6 @@ using Avalonia.Controls;
 using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Markup.Xaml;
 using ULauncher.ViewModels;
-using ULauncher.Windows;
 using Velopack;
 
 #pragma warning disable CS4014
@@ -19,20 +18,11 @@ public partial class App : Application
 
     public static Window MainWindow => ((IClassicDesktopStyleApplicationLifetime)Current!.ApplicationLifetime!).MainWindow!;
 
-    public override void Initialize()
-    {
-        AvaloniaXamlLoader.Load(this);
-    }
+    /// <summary>Raised once the launcher's first window is up; Program.Main waits for it.</summary>
+    public static event EventHandler? LoadFinished;
 
-    public override void OnFrameworkInitializationCompleted()
+    private void OnLoadFinish(object? sender, EventArgs e)
     {
-        switch (ApplicationLifetime)
-        {
-            case IClassicDesktopStyleApplicationLifetime desktop:
-                desktop.MainWindow = new MainWindow();
-                break;
-        }
-
-        base.OnFrameworkInitializationCompleted();
+        ULauncher.Services.FileLoggerService.LogInfo($"Launcher loaded in {(DateTime.Now - Program.StartTime).TotalMilliseconds:F0} ms");
     }
 }

@@ -12,44 +12,34 @@ using Avalonia.Data;
 using Avalonia.Data.Core.Plugins;
 using Avalonia.Markup.Xaml;
 using FluentAvalonia.Styling;
-using SukiUI.Controls;
 using System.Diagnostics;
 using System.Runtime.InteropServices;
 using Avalonia.Media;
-using ULauncher.Services.Integrations.Interfaces;
-using ULauncher.Services.Integrations;
 using Velopack;
+using Velopack.Sources;
 using Avalonia.Input;
 using ULauncher.Services.Downloads;
+using ULauncher.ViewModels;
+using ULauncher.Views;
 
 namespace ULauncher;
 
 public partial class App : Application
 {
-    private void DisableAvaloniaDataAnnotationValidation()
-    {
-        // Get an array of plugins to remove
-        var dataValidationPluginsToRemove =
-            BindingPlugins.DataValidators.OfType<DataAnnotationsValidationPlugin>().ToArray();
-
-        // remove each entry found
-        foreach (var plugin in dataValidationPluginsToRemove) BindingPlugins.DataValidators.Remove(plugin);
-    }
-    public override void Initialize()
-    {
-        AvaloniaXamlLoader.Load(this);
-    }
     public override void OnFrameworkInitializationCompleted()
     {
+        // Raised once the first window is up, whichever window that is (Program.Main waits for it).
+        Avalonia.Threading.Dispatcher.UIThread.Post(() => LoadFinished?.Invoke(this, EventArgs.Empty), Avalonia.Threading.DispatcherPriority.Background);
+
         UpdateOptions updOptions = new()
         {
             AllowVersionDowngrade = true,
         };
         VelopackApp.Build().SetArgs(Environment.GetCommandLineArgs())
-                           .WithFirstRun(v => {
+                           .OnFirstRun(v => {
                                ApplyEmbeddedTheme();
                            })
-                           .WithRestarted(v => {
+                           .OnRestarted(v => {
                                ApplyEmbeddedTheme();
                            })
                            .Run();
@@ -129,14 +119,10 @@ public partial class App : Application
             return;
         }
 
-        DisableAvaloniaDataAnnotationValidation();
-
         if (ApplicationLifetime is IClassicDesktopStyleApplicationLifetime desktop)
         {
-            desktop.MainWindow = new MainWindow();
-            desktop.Exit += (sender, e) => AuthCallbackServer.Stop();
+            desktop.MainWindow = new MainWindow { DataContext = new MainWindowViewModel() };
         }
-        SukiOverlay.CreateOverlayHost();
 
         base.OnFrameworkInitializationCompleted();
     }

@@ -3,6 +3,7 @@ using System.IO;
 using System.Reflection;
 using System.Threading;
 using Avalonia;
+using Velopack;
 using ULauncher.ViewModels;
 using Accounts = ULauncher.Actions.Accounts;
 
@@ -11,13 +12,18 @@ namespace ULauncher;
 /// <summary>
 ///     The main class for the application.
 /// </summary>
-internal static class Program
+internal static partial class Program
 {
     public static DateTime StartTime { get; } = DateTime.Now;
 
+    // Initialization code. Don't use any Avalonia, third-party APIs or any
+    // SynchronizationContext-reliant code before AppMain is called: things aren't initialized
+    // yet and stuff might break.
     [STAThread]
     public static void Main(string[] args)
     {
+        VelopackApp.Build().Run();
+
         // setup data directory
         string dataDir
             = Path.Combine(

@@ -31,8 +31,9 @@ public partial class App : Application
 
         DataTemplates.Add(new ViewLocator());
 
-        Resources = CreateResources();
+        Resources.MergedDictionaries.Add(CreateResources());
         AddStyles();
+        AddNavigationItemThemesAndButtonStyles();
     }
 
     private static ResourceDictionary CreateResources()
@@ -294,7 +295,7 @@ public partial class App : Application
             }
         });
 
-        Styles.Add(new Style(x => x.OfType<FluentAvalonia.UI.Controls.Primitives.NavigationViewItemPresenter>().Template().OfType<Border>().Name("SelectionIndicator"))
+        Styles.Add(new Style(x => x.OfType<FluentAvalonia.UI.Controls.Primitives.FANavigationViewItemPresenter>().Template().OfType<Border>().Name("SelectionIndicator"))
         {
             Setters =
             {

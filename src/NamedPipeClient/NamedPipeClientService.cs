@@ -260,3 +260,6 @@ public class PipeClientService : IDisposable
         GC.SuppressFinalize(this);
     }
 }
+
+// TODO(issue 6)
+public delegate void CommandHandler(PipeResponse response);

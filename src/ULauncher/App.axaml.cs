@@ -31,9 +31,9 @@ using ULauncher.Controls;
 
 namespace ULauncher;
 
-public class App : Application
+public partial class App : Application
 {
-    public override void Initialize()
+    private void AddNavigationItemThemesAndButtonStyles()
     {
       try
       {

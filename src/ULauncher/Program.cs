@@ -3,29 +3,17 @@ using System.IO;
 using System.Runtime.InteropServices;
 using System.Diagnostics;
 using Avalonia;
-using ULauncher.Services.Version_Services;
 using Velopack;
 using System.Net.Http;
 using System.Runtime;
 using System.IO.Compression;
 
 namespace ULauncher;
-sealed class Program
+static partial class Program
 {
 
     [DllImport("user32.dll", EntryPoint = "MessageBox", CharSet = CharSet.Auto, SetLastError = true)]
     public static extern int MessageBox(IntPtr hWnd, string text, string caption, uint type);
-    // Initialization code. Don't use any Avalonia, third-party APIs or any
-    // SynchronizationContext-reliant code before AppMain is called: things aren't initialized
-    // yet and stuff might break.
-    [STAThread]
-    public static void Main(string[] args)
-    {
-        VelopackApp.Build().Run();
-
-        BuildAvaloniaApp()
-            .StartWithClassicDesktopLifetime(args);
-    }
 
 private static void InstallRedistributable()
 {
@@ -66,11 +54,4 @@ private static void InstallRedistributable()
                   0x00000010);
     }
 }
-
-    // Avalonia configuration, don't remove; also used by visual designer.
-    public static AppBuilder BuildAvaloniaApp()
-        => AppBuilder.Configure<App>()
-            .UsePlatformDetect()
-            .WithInterFont()
-            .LogToTrace();
 }

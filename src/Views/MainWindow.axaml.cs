@@ -22,16 +22,9 @@ namespace ULauncher.Views;
 
 public partial class MainWindow : Window
 {
-    public MainWindow()
-    {
-        InitializeComponent();
-        AddHandler(PointerWheelChangedEvent, OnWindowPointerWheelChanged, RoutingStrategies.Tunnel, handledEventsToo: true);
-        KeyDown += OnWindowKeyDown;
-    }
-
     private void OnHorizontalScrollWheelChanged(object? sender, PointerWheelEventArgs e)
     {
-        if (sender is not ScrollViewer scrollViewer || !scrollViewer.IsHorizontalScrollEnabled)
+        if (sender is not ScrollViewer scrollViewer || scrollViewer.HorizontalScrollBarVisibility == Avalonia.Controls.Primitives.ScrollBarVisibility.Disabled)
         {
             return;
         }
@@ -52,54 +45,6 @@ public partial class MainWindow : Window
         WindowState = WindowState == WindowState.Maximized
             ? WindowState.Normal
             : WindowState.Maximized;
-    }
-
-    private void OnCloseGlobalSearch(object? sender, RoutedEventArgs e)
-    {
-        GlobalSearchHost.IsOpen = false;
-    }
-
-    private void OnRefreshNewsAndUpdates(object? sender, RoutedEventArgs e)
-    {
-        if (!GlobalSearchHost.IsOpen)
-        {
-            return;
-        }
-
-        _ = Dispatcher.UIThread.InvokeAsync(
-            () => GlobalSearchControl.DataContext is GlobalSearchViewModel viewModel
-                ? viewModel.RefreshNewsAndUpdatesAsync()
-                : Task.CompletedTask,
-            DispatcherPriority.Background);
-    }
-
-    private void OnWindowKeyDown(object? sender, KeyEventArgs e)
-    {
-        if (e.KeyModifiers != KeyModifiers.None)
-        {
-            return;
-        }
-
-        if (e.Key != Key.Escape)
-        {
-            return;
-        }
-
-        GlobalSearchHost.IsOpen = false;
-        e.Handled = true;
-    }
-
-    private void OnGlobalSearchOpenChanged(object? sender, AvaloniaPropertyChangedEventArgs e)
-    {
-        if (e.Property != OverlayHost.IsOpenProperty)
-        {
-            return;
-        }
-
-        if (e.NewValue is true)
-        {
-            _ = Dispatcher.UIThread.InvokeAsync(() => GlobalSearchControl.FocusSearchInput(), DispatcherPriority.Background);
-        }
     }
 
     private void OnWindowPointerWheelChanged(object? sender, PointerWheelEventArgs e)

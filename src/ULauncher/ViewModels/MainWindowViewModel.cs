@@ -56,7 +56,7 @@ public partial class MainWindowViewModel : ViewModelBase
 
     public ObservableCollection<ListItemTemplate> Items { get; } = new()
     {
-        new ListItemTemplate(typeof(GamesViewModel), "Games", Icon.ControllerPlaystation),
+        new ListItemTemplate(typeof(GamesViewModel), "Games", Icon.XboxController),
         new ListItemTemplate(typeof(InstallViewModel), "Add Game", Icon.AppFolder),
     };
 

@@ -1,0 +1,19 @@
+// FluentAvalonia 3 prefixes its controls with "FA"; these aliases keep the code's own names.
+global using AppWindow = FluentAvalonia.UI.Windowing.FAAppWindow;
+global using BreadcrumbBar = FluentAvalonia.UI.Controls.FABreadcrumbBar;
+global using BreadcrumbBarItem = FluentAvalonia.UI.Controls.FABreadcrumbBarItem;
+global using ContentDialog = FluentAvalonia.UI.Controls.FAContentDialog;
+global using FontIcon = FluentAvalonia.UI.Controls.FAFontIcon;
+global using Frame = FluentAvalonia.UI.Controls.FAFrame;
+global using InfoBar = FluentAvalonia.UI.Controls.FAInfoBar;
+global using ItemsRepeater = FluentAvalonia.UI.Controls.FAItemsRepeater;
+global using NavigationView = FluentAvalonia.UI.Controls.FANavigationView;
+global using NavigationViewItem = FluentAvalonia.UI.Controls.FANavigationViewItem;
+global using NavigationViewItemHeader = FluentAvalonia.UI.Controls.FANavigationViewItemHeader;
+global using NavigationViewItemPresenter = FluentAvalonia.UI.Controls.Primitives.FANavigationViewItemPresenter;
+global using NavigationViewItemSeparator = FluentAvalonia.UI.Controls.FANavigationViewItemSeparator;
+global using SettingsExpander = FluentAvalonia.UI.Controls.FASettingsExpander;
+global using SettingsExpanderItem = FluentAvalonia.UI.Controls.FASettingsExpanderItem;
+global using Symbol = FluentAvalonia.UI.Controls.FASymbol;
+global using SymbolIcon = FluentAvalonia.UI.Controls.FASymbolIcon;
+global using TextCommandBarFlyout = FluentAvalonia.UI.Controls.FATextCommandBarFlyout;

@@ -1,0 +1,11 @@
+using Avalonia.Controls;
+
+namespace ULauncher.Views;
+
+public partial class GameDetailView : UserControl
+{
+    public GameDetailView()
+    {
+        InitializeComponent();
+    }
+}

@@ -1,0 +1,11 @@
+using Avalonia.Controls;
+
+namespace ULauncher.Views;
+
+public partial class LoginView : UserControl
+{
+    public LoginView()
+    {
+        InitializeComponent();
+    }
+}
