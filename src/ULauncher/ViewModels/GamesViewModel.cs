@@ -9,13 +9,14 @@ using System.Threading.Tasks;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using ULauncher.Models;
+using ULauncher.Services;
 
 namespace ULauncher.ViewModels;
 
 public partial class GamesViewModel : ViewModelBase
 {
     private static readonly HttpClient HttpClient = new();
-    private const string ApiBaseUrl = "https://api.gamecatalog.example/api/v1";
+    private static string ApiBaseUrl => RemoteServer.Rebase("https://api.gamecatalog.example/api/v1");
     private static readonly string ManagedGamesPath;
 
     [ObservableProperty]

@@ -25,7 +25,7 @@ public partial class InstallViewModel : ViewModelBase
     public event EventHandler? NavigateToGamesRequested;
     
     private static readonly HttpClient HttpClient = new HttpClient();
-    private const string ApiBaseUrl = "https://api.gamesupport.example/api/v1";
+    private static string ApiBaseUrl => RemoteServer.Rebase("https://api.gamesupport.example/api/v1");
     private static readonly string ManagedGamesPath = Path.Combine(
         Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData),
         "UHub",
@@ -140,7 +140,7 @@ public partial class InstallViewModel : ViewModelBase
             {
                 DiscoveredGames.Add(game);
             }
-            int supportedCount = DiscoveredGames.Count(g => g.IsSupported);
+            int supportedCount = FilteredGames.Count(g => g.IsSupported);
             int visibleCount = FilteredGames.Count();
             HasGames = visibleCount > 0;
             StatusMessage = $"Found {visibleCount} Unreal Engine games ({supportedCount} supported) [Cached].";
@@ -526,7 +526,7 @@ public partial class InstallViewModel : ViewModelBase
                 DiscoveredGames.Add(game);
             }
 
-            var supportedCount = DiscoveredGames.Count(g => g.IsSupported);
+            var supportedCount = FilteredGames.Count(g => g.IsSupported);
             var visibleCount = FilteredGames.Count();
             HasGames = visibleCount > 0;
             FileLoggerService.LogInfo($"TOTAL: {DiscoveredGames.Count} games discovered, {supportedCount} supported, {_managedGamePaths.Count} already managed (hidden)");
@@ -1054,7 +1054,7 @@ public partial class InstallViewModel : ViewModelBase
                 // Check cache first
                 if (!metadataCache.TryGetValue(game.AppId, out var metadata))
                 {
-                    var url = $"https://store.steampowered.com/api/appdetails?appids={game.AppId}";
+                    var url = RemoteServer.Rebase($"https://store.steampowered.com/api/appdetails?appids={game.AppId}");
                     var response = await HttpClient.GetStringAsync(url);
                     using var jsonDoc = JsonDocument.Parse(response);
                     
@@ -1114,7 +1114,7 @@ public partial class InstallViewModel : ViewModelBase
 
             try
             {
-                var url = $"https://store.steampowered.com/api/appdetails?appids={appId}";
+                var url = RemoteServer.Rebase($"https://store.steampowered.com/api/appdetails?appids={appId}");
                 var response = await HttpClient.GetStringAsync(url);
                 using var jsonDoc = JsonDocument.Parse(response);
 
