@@ -18,8 +18,12 @@ public static class TestApp
     internal static void UseTemporaryHome()
     {
         Directory.CreateDirectory(Home);
+        // Environment.GetFolderPath gives "" for a folder that does not exist: the data would land in the working folder.
+        Directory.CreateDirectory(Path.Combine(Home, ".config"));
+        Directory.CreateDirectory(Path.Combine(Home, ".local", "share"));
         Environment.SetEnvironmentVariable("HOME", Home);
         Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Home, ".config"));
+        Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(Home, ".local", "share"));
     }
 
     public static AppBuilder BuildAvaloniaApp() => AppBuilder.Configure<App>().UseHeadless(new AvaloniaHeadlessPlatformOptions());
