@@ -10,6 +10,17 @@ public class RedeemPayload
     public string? code { get; set; }
 }
 
+public class TokenCache
+{
+    public int Version { get; set; }
+    public string? AccessToken { get; set; }
+}
+
+public static class TokenCacheConstants
+{
+    public const int LatestTokenCacheVersion = 1;
+}
+
 public class Credentials
 {
     public string? user_id { get; set; }
@@ -19,8 +30,15 @@ public class Credentials
 
 public static partial class Transfer
 {
+    /// <summary>
+    ///     The data folder the session files were loaded from; sign-in saves them there.
+    /// </summary>
+    public static string? SessionDir { get; private set; }
+
     public static void LoadSessionFiles(string dataDir)
     {
+        SessionDir = dataDir;
+
         // Load and validate token cache
         string cacheFile = Path.Combine(dataDir, "tokencache.json");
         if (File.Exists(cacheFile))
@@ -61,6 +79,7 @@ public static partial class Transfer
             }
 
             DateTime? expiresAt = null;
+            string? accessToken = null;
             NetworkAPI.CallAPI(APIEndpoint.RedeemSession, true,
                 body: JsonSerializer.Serialize(savedCreds),
                 options:
@@ -71,6 +90,7 @@ public static partial class Transfer
                     {
                         RedeemPayload? payload = JsonSerializer.Deserialize<RedeemPayload>(body);
                         expiresAt = payload?.expires_at;
+                        accessToken = payload?.code;
                     }
                     catch
                     {
@@ -87,9 +107,45 @@ public static partial class Transfer
                     return;
                 }
 
+                SaveSessionFiles(new TokenCache { Version = TokenCacheConstants.LatestTokenCacheVersion, AccessToken = accessToken }, savedCreds);
                 Console.WriteLine($"{savedCreds.email}'s auth token found in memory.\n" +
                                   $"Expiring in {remainingTime.TotalDays} days");
             }
         }
+    }
+
+    /// <summary>
+    ///     Keeps a signed-in session: the token cache in memory, both files in the data folder.
+    /// </summary>
+    public static void SaveSessionFiles(TokenCache cache, Credentials creds)
+    {
+        Globals.CurrentTokenCache = cache;
+        if (SessionDir is null)
+            return;
+        File.WriteAllText(Path.Combine(SessionDir, "tokencache.json"), JsonSerializer.Serialize(cache));
+        File.WriteAllText(Path.Combine(SessionDir, "localSessionCache.json"), JsonSerializer.Serialize(creds));
+    }
+
+    /// <summary>
+    ///     Forgets the session in memory and removes its files; returns the credentials they held.
+    /// </summary>
+    public static Credentials? RemoveSessionFiles()
+    {
+        Globals.CurrentTokenCache = null;
+        if (SessionDir is null)
+            return null;
+        string sessionFile = Path.Combine(SessionDir, "localSessionCache.json");
+        Credentials? savedCreds = null;
+        try
+        {
+            savedCreds = JsonSerializer.Deserialize<Credentials>(File.ReadAllText(sessionFile));
+        }
+        catch (Exception)
+        {
+        }
+
+        File.Delete(sessionFile);
+        File.Delete(Path.Combine(SessionDir, "tokencache.json"));
+        return savedCreds;
     }
 }
