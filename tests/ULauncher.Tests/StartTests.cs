@@ -6,6 +6,7 @@ using ULauncher.Views;
 
 namespace ULauncher.Tests;
 
+[Collection("Process state")]
 public class StartTests
 {
     [AvaloniaFact]
