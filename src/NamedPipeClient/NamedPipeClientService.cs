@@ -209,13 +209,17 @@ public class PipeClientService : IDisposable
     /// Sends a command to the server and waits for a response.
     /// </summary>
     public Task<PipeResponse?> SendAsync(string command, string? payload = null, CancellationToken cancellationToken = default)
-        => _client.SendCommandAsync(command, payload, cancellationToken);
+        => SendAsync(new PipeMessage(command, payload), cancellationToken);
 
     /// <summary>
-    /// Sends a message to the server and waits for a response.
+    /// Sends a message to the server and waits for a response; a handler registered for its command receives the response too.
     /// </summary>
-    public Task<PipeResponse?> SendAsync(PipeMessage message, CancellationToken cancellationToken = default)
-        => _client.SendMessageAsync(message, cancellationToken);
+    public async Task<PipeResponse?> SendAsync(PipeMessage message, CancellationToken cancellationToken = default)
+    {
+        var response = await _client.SendMessageAsync(message, cancellationToken);
+        if (response != null && _responseHandlers.TryGetValue(message.Command, out var handler)) handler(response);
+        return response;
+    }
 
     /// <summary>
     /// Sends a ping to test connectivity.
@@ -261,5 +265,7 @@ public class PipeClientService : IDisposable
     }
 }
 
-// TODO(issue 6)
+/// <summary>
+/// Handles the response to a command registered with <see cref="PipeClientService.RegisterResponseHandler"/>.
+/// </summary>
 public delegate void CommandHandler(PipeResponse response);

@@ -131,10 +131,10 @@ public class PipeClient : IPipeClient
     /// </summary>
     public void Disconnect()
     {
-        var wasConnected = IsConnected;
+        var wasConnected = _writer != null; // set once connected; a pipe the server broke no longer reports IsConnected
 
+        try { _writer?.Dispose(); } catch (IOException) { } // first, while the pipe is open; a pipe the server broke takes no final flush
         _reader?.Dispose();
-        _writer?.Dispose();
         _pipeStream?.Dispose();
 
         _reader = null;
