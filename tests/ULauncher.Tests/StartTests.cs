@@ -21,7 +21,7 @@ public class StartTests
         var navigation = window.GetVisualDescendants().OfType<FANavigationView>().Single();
         Assert.True(navigation.IsSettingsVisible);
         var labels = viewModel.Items.Select(i => i.Label).ToArray();
-        Assert.Equal(["Games", "Add Game"], labels);
+        Assert.Equal(["Games", "Add Game", "Tweaks"], labels);
         Assert.NotNull(window.GetVisualDescendants().OfType<GamesView>().SingleOrDefault());
     }
 }

@@ -58,6 +58,7 @@ public partial class MainWindowViewModel : ViewModelBase
     {
         new ListItemTemplate(typeof(GamesViewModel), "Games", Icon.XboxController),
         new ListItemTemplate(typeof(InstallViewModel), "Add Game", Icon.AppFolder),
+        new ListItemTemplate(typeof(TweaksViewModel), "Tweaks", Icon.Wrench),
     };
 
     public MainWindowViewModel()
@@ -308,6 +309,9 @@ public partial class MainWindowViewModel : ViewModelBase
     {
         IsPaneOpen = !IsPaneOpen;
     }
+
+    // A page left behind stops its work (Tweaks polls the loader until disposed).
+    partial void OnCurrentPageChanged(object? oldValue, object newValue) => (oldValue as IDisposable)?.Dispose();
 
     partial void OnSelectedItemChanged(object value)
     {
