@@ -20,13 +20,9 @@ using Avalonia.Media.Transformation;
 using Avalonia.Input;
 using Avalonia.Animation;
 
-namespace ULauncher
+namespace ULauncher.Views
 {
     public partial class MainWindow : Window
     {
-        public MainWindow()
-        {
-            InitializeComponent();
-        }
     }
 }
