@@ -23,4 +23,10 @@ public sealed partial class DesktopShortcutViewModel : ViewModelBase
         Name = name;
         OpenGameCommand = new RelayCommand(onOpenGame);
     }
+
+    public IconAsset Logo { get; }
+
+    public string Name { get; }
+
+    public IRelayCommand OpenGameCommand { get; }
 }

@@ -13,7 +13,6 @@ using Avalonia.Platform.Storage;
 using Avalonia.Threading;
 using AsyncImageLoader;
 using DraftLogo = ULauncher.Models.Logo;
-using ULauncher.Core;
 using ULauncher.Models;
 using ULauncher.Services;
 

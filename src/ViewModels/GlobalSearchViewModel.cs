@@ -9,3 +9,7 @@ using ULauncher.Models;
 using ULauncher.Services;
 
 namespace ULauncher.ViewModels;
+
+public sealed partial class GlobalSearchViewModel : ViewModelBase
+{
+}

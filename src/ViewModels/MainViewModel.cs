@@ -12,7 +12,6 @@ using CommunityToolkit.Mvvm.Input;
 using Velopack;
 using Velopack.Sources;
 using ULauncher.Models;
-using ULauncher.Core;
 using ULauncher.Services;
 using ULauncher.ViewModels.Pages;
 using FluentIcons.Common;

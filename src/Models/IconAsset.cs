@@ -1,0 +1,8 @@
+namespace ULauncher.Models;
+
+/// <summary>
+/// An icon image shown for a shortcut.
+/// </summary>
+public sealed class IconAsset
+{
+}

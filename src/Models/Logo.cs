@@ -1,0 +1,8 @@
+namespace ULauncher.Models;
+
+/// <summary>
+/// A game's logo.
+/// </summary>
+public sealed class Logo
+{
+}
