@@ -14,4 +14,5 @@ public sealed partial class ShortcutPathViewModel : ViewModelBase
 
 public sealed partial class SettingsPageViewModel : ViewModelBase
 {
+    public System.Windows.Input.ICommand? RescanInstallationsCommand { get; set; }
 }

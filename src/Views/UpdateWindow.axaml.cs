@@ -1,8 +1,5 @@
 using Avalonia.Controls;
 using Avalonia.Threading;
-using ULauncher.Core;
-using ULauncher.Core.Models;
-using ULauncher.Core.Services;
 
 namespace ULauncher.Views;
 
