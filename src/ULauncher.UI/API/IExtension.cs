@@ -1,6 +1,7 @@
 using Avalonia.Controls;
 using Avalonia.Input;
 using FluentAvalonia.UI.Controls;
+using ULauncher.Internal.Parser;
 
 namespace ULauncher.Models;
 
