@@ -22,11 +22,11 @@ namespace ULauncher.ViewModels;
 public partial class GameDetailViewModel : ViewModelBase
 {
     private static readonly HttpClient HttpClient = new();
-    private const string ApiBaseUrl = "https://api.vendor.example/api/v1";
-    private const string StoreUrl = "https://store.vendor.example";
-    private const string ULoaderDownloadUrl = "https://store.vendor.example/suite/uloader/ULoader.zip";
-    private const string ULoaderVersionUrl = "https://store.vendor.example/suite/uloader/version.txt";
-    private const string GameBuildsBaseUrl = "https://store.vendor.example/game-builds";
+    private static string ApiBaseUrl => RemoteServer.Rebase("https://api.vendor.example/api/v1");
+    private static string StoreUrl => RemoteServer.Rebase("https://store.vendor.example");
+    private static string ULoaderDownloadUrl => RemoteServer.Rebase("https://store.vendor.example/suite/uloader/ULoader.zip");
+    private static string ULoaderVersionUrl => RemoteServer.Rebase("https://store.vendor.example/suite/uloader/version.txt");
+    private static string GameBuildsBaseUrl => RemoteServer.Rebase("https://store.vendor.example/game-builds");
     private static readonly string ManagedGamesPath = Path.Combine(
         Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData),
         "UHub",
@@ -576,7 +576,7 @@ public partial class GameDetailViewModel : ViewModelBase
         // First check if user is signed in
         if (AuthService.Instance.CurrentUser == null)
         {
-            SignInRequested?.Invoke(this, EventArgs.Empty);
+            NavigateToSignIn();
             return;
         }
 
