@@ -24,5 +24,7 @@ public class StartTests
         var labels = viewModel.Items.Select(i => i.Label).ToArray();
         Assert.Equal(["Games", "Add Game", "Tweaks"], labels);
         Assert.NotNull(window.GetVisualDescendants().OfType<GamesView>().SingleOrDefault());
+
+        window.Close();
     }
 }
