@@ -1,0 +1,25 @@
+using Avalonia.Controls;
+using Avalonia.Layout;
+
+namespace FluentAvalonia.UI.Controls;
+
+/// <summary>
+///     A window shown instead of the launcher when a start-up gate fails; it only says why.
+/// </summary>
+public abstract class GateWindow : Window
+{
+    protected GateWindow(string message)
+    {
+        Title = "USuite";
+        Width = 460;
+        Height = 160;
+        WindowStartupLocation = WindowStartupLocation.CenterScreen;
+        Content = new TextBlock
+        {
+            Text = message,
+            TextWrapping = Avalonia.Media.TextWrapping.Wrap,
+            Margin = new Avalonia.Thickness(24),
+            VerticalAlignment = VerticalAlignment.Center,
+        };
+    }
+}
