@@ -15,39 +15,6 @@ namespace ULauncher;
 
 public partial class App : Application
 {
-    public override void Initialize()
-    {
-        if (new IconThemeService().TryApplyDefaultTheme(new GamesRepository().GetAll()))
-        {
-        }
-
-        AvaloniaXamlLoader.Load(this);
-    }
-
-    public override void OnFrameworkInitializationCompleted()
-    {
-        var gamesRepository = new GamesRepository();
-        var windowHost = new AppWindowHost();
-        var localAuthApi = new LocalAuthApi(
-            new AppSettingsService(),
-            new GamesLibraryService(gamesRepository),
-            new JwtTokenService(),
-            windowHost);
-
-        if (ApplicationLifetime is IClassicDesktopStyleApplicationLifetime desktop)
-        {
-            var mainWindow = new MainWindow
-            {
-                DataContext = new MainViewModel(gamesRepository, localAuthApi),
-            };
-
-            windowHost.Register(mainWindow);
-            desktop.MainWindow = mainWindow;
-        }
-
-        base.OnFrameworkInitializationCompleted();
-    }
-
     internal ControlTheme CreateComboBoxItemPillTheme()
     {
         this.TryFindResource("ComboBoxItemPillHeight", out var pillHeight);
@@ -65,23 +32,5 @@ public partial class App : Application
                 new Setter(Rectangle.RadiusYProperty, new DynamicResourceExtension("ComboBoxItemPillCornerRadius")),
             },
         };
-    }
-
-    private static void ApplyBundledThemeResources(GameConfiguration[]? games = null)
-    {
-        var resources = Current?.Resources;
-        if (resources is null)
-        {
-            return;
-        }
-
-        if (games is null)
-        {
-            var gamesRepository = new GamesRepository();
-            games = gamesRepository.GetAll();
-        }
-
-        var iconThemeService = new IconThemeService();
-        iconThemeService.TryApplyDefaultTheme(games);
     }
 }

@@ -22,26 +22,6 @@ namespace ULauncher
 {
     public partial class App : Application
     {
-        public override void Initialize()
-        {
-#if DEBUG
-            this.AttachDeveloperTools();
-#endif
-            AvaloniaXamlLoader.Load(this);
-        }
-
-        public override void OnFrameworkInitializationCompleted()
-        {
-            BindingPlugins.DataValidators.RemoveAt(0);
-
-            if (ApplicationLifetime is IClassicDesktopStyleApplicationLifetime desktop)
-                desktop.MainWindow = new MainWindow();
-            else if (ApplicationLifetime is ISingleViewApplicationLifetime singleViewPlatform)
-                singleViewPlatform.MainView = new LoginWindow();
-
-            base.OnFrameworkInitializationCompleted();
-        }
-
         private static FuncControlTemplate<ComboBox> CreateComboBoxTemplate()
         {
             return new FuncControlTemplate<ComboBox>((comboBox, scope) =>
@@ -124,7 +104,7 @@ namespace ULauncher
                 SetTemplateValue(dropDownOverlay, Layoutable.HorizontalAlignmentProperty, HorizontalAlignment.Right);
                 grid.Children.Add(dropDownOverlay);
 
-                var dropDownGlyph = new FluentAvalonia.UI.Controls.FontIcon { Name = "DropDownGlyph" };
+                var dropDownGlyph = new FluentAvalonia.UI.Controls.FAFontIcon { Name = "DropDownGlyph" };
                 scope.Register("DropDownGlyph", dropDownGlyph);
                 BindResource(dropDownGlyph, FluentAvalonia.UI.Controls.FAIconElement.ForegroundProperty, "ComboBoxDropDownGlyphForeground");
                 BindResource(dropDownGlyph, Layoutable.MinHeightProperty, "ComboBoxMinHeight");
@@ -132,10 +112,10 @@ namespace ULauncher
                 SetTemplateValue(dropDownGlyph, Grid.ColumnProperty, 1);
                 SetTemplateValue(dropDownGlyph, InputElement.IsHitTestVisibleProperty, false);
                 SetTemplateValue(dropDownGlyph, Layoutable.MarginProperty, new Thickness(0, 0, 14, 0));
-                BindResource(dropDownGlyph, FluentAvalonia.UI.Controls.FontIcon.FontFamilyProperty, "SymbolThemeFontFamily");
+                BindResource(dropDownGlyph, FluentAvalonia.UI.Controls.FAFontIcon.FontFamilyProperty, "SymbolThemeFontFamily");
                 SetTemplateValue(dropDownGlyph, InputElement.CursorProperty, new Cursor(StandardCursorType.Hand));
-                SetTemplateValue(dropDownGlyph, FluentAvalonia.UI.Controls.FontIcon.FontSizeProperty, 12d);
-                SetTemplateValue(dropDownGlyph, FluentAvalonia.UI.Controls.FontIcon.GlyphProperty, "\uE70D");
+                SetTemplateValue(dropDownGlyph, FluentAvalonia.UI.Controls.FAFontIcon.FontSizeProperty, 12d);
+                SetTemplateValue(dropDownGlyph, FluentAvalonia.UI.Controls.FAFontIcon.GlyphProperty, "\uE70D");
                 SetTemplateValue(dropDownGlyph, Layoutable.HorizontalAlignmentProperty, HorizontalAlignment.Right);
                 SetTemplateValue(dropDownGlyph, Layoutable.VerticalAlignmentProperty, VerticalAlignment.Center);
                 grid.Children.Add(dropDownGlyph);
@@ -193,7 +173,7 @@ namespace ULauncher
         private static void BindToTemplate(AvaloniaObject target, AvaloniaProperty property, AvaloniaProperty sourceProperty,
             BindingMode mode = BindingMode.Default, IValueConverter? converter = null)
         {
-            IBinding binding = new TemplateBinding(sourceProperty) { Mode = mode, Converter = converter };
+            BindingBase binding = new TemplateBinding(sourceProperty) { Mode = mode, Converter = converter };
             target.Bind(property, binding);
         }
 

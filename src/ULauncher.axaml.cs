@@ -126,7 +126,7 @@ namespace ULauncher
 
             private static void BindResource(AvaloniaObject target, AvaloniaProperty property, string resourceKey, IServiceProvider c)
             {
-                target.Bind(property, new DynamicResourceExtension(resourceKey).ProvideValue(c), null);
+                target.Bind(property, new DynamicResourceExtension(resourceKey).ProvideValue(c));
             }
         }
     }

@@ -8,9 +8,4 @@ namespace ULauncher;
 /// </summary>
 public partial class App : Application
 {
-    /// <summary>AVALONIA INITIALIZATION: Sets up the XAML application style.</summary>
-    public override void Initialize()
-    {
-        AvaloniaXamlLoader.Load(this);
-    }
 }

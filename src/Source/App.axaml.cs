@@ -11,22 +11,6 @@ namespace ULauncher
 {
     public partial class App : Application
     {
-        public override void Initialize()
-        {
-            CurrentTheme = TryDeserializeThemeProperly(
-                SettingsManager.Current.Settings.AppTheme) ?? CurrentTheme;
-
-            ThemeManager.Initialize();
-
-            // Initialize safe area service
-            SafeAreaService.Initialize();
-
-            // Initialize bookmark subscriptions from server
-            BookmarkManager.Initialize();
-
-            AvaloniaXamlLoader.Load(this);
-        }
-
         /// <summary>
         /// Gets the main window of the application. Assumes ApplicationLifeTime is IClassicDesktopStyleApplicationLifeTime
         /// </summary>

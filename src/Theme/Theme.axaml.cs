@@ -16,7 +16,9 @@ namespace ULauncher;
 /// </summary>
 public partial class App
 {
-    public static readonly ControlTheme DefaultComboBox = new()
+    // Built on first use, on the UI thread: an Avalonia object made while App's statics initialise would bind the
+    // dispatcher to the thread that first touches App (Program.Main, before Avalonia starts).
+    public static ControlTheme DefaultComboBox => field ??= new()
     {
         TargetType = typeof(ComboBox),
         Setters =
@@ -143,14 +145,14 @@ public partial class App
                                             VerticalAlignment = VerticalAlignment.Center,
                                             Margin = new Thickness(0, 0, 0, 1),
                                         }.RegisterInNameScope(namescope),
-                                        new FluentAvalonia.UI.Controls.FontIcon
+                                        new FluentAvalonia.UI.Controls.FAFontIcon
                                         {
                                             Name = "DropDownGlyph",
                                             [~FluentAvalonia.UI.Controls.FAIconElement.ForegroundProperty] =
                                                 new DynamicResourceExtension("ComboBoxDropDownGlyphForeground"),
-                                            [~FluentAvalonia.UI.Controls.FontIcon.FontFamilyProperty] =
+                                            [~FluentAvalonia.UI.Controls.FAFontIcon.FontFamilyProperty] =
                                                 new TemplateBinding(ComboBox.FontFamilyProperty),
-                                            [~FluentAvalonia.UI.Controls.FontIcon.FontSizeProperty] =
+                                            [~FluentAvalonia.UI.Controls.FAFontIcon.FontSizeProperty] =
                                                 new TemplateBinding(ComboBox.FontSizeProperty),
                                             IsHitTestVisible =
                                                 false,
@@ -283,7 +285,7 @@ public partial class App
                         },
                     },
                     new Style(x =>
-                        x.Nesting().Template().OfType<FluentAvalonia.UI.Controls.FontIcon>().Name("DropDownGlyph"))
+                        x.Nesting().Template().OfType<FluentAvalonia.UI.Controls.FAFontIcon>().Name("DropDownGlyph"))
                     {
                         Setters =
                         {
@@ -331,7 +333,7 @@ public partial class App
                         },
                     },
                     new Style(x =>
-                        x.Nesting().Template().OfType<FluentAvalonia.UI.Controls.FontIcon>().Name("DropDownGlyph"))
+                        x.Nesting().Template().OfType<FluentAvalonia.UI.Controls.FAFontIcon>().Name("DropDownGlyph"))
                     {
                         Setters =
                         {

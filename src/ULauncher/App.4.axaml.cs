@@ -17,12 +17,6 @@ namespace ULauncher
 {
     public partial class App : Application
     {
-        public override void Initialize()
-        {
-            RequestedThemeVariant = Avalonia.Styling.ThemeVariant.Dark;
-            AvaloniaXamlLoader.Load(this);
-        }
-
         private static Setter DynamicSetter(AvaloniaProperty property, string resourceKey)
         {
             return new Setter(property, new DynamicResourceExtension(resourceKey));

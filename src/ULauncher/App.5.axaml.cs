@@ -18,6 +18,7 @@ using Avalonia.Styling;
 using FluentAvalonia.Styling;
 using FluentAvalonia.UI.Controls;
 using Velopack;
+using Velopack.Locators;
 using ULauncher.Theme;
 #if WINDOWS
 using Windows.ApplicationModel;
@@ -28,12 +29,6 @@ namespace ULauncher
 {
     public partial class App : Avalonia.Application
     {
-        public override void Initialize()
-        {
-            AvaloniaXamlLoader.Load(this);
-            RequestedThemeVariant = Avalonia.Styling.ThemeVariant.Default;
-        }
-
         /// <summary>
         /// Enables announcement highlighting if we're running in a Velopack version greater than 1.1.9
         /// OR if we're running in a msix package
@@ -41,7 +36,7 @@ namespace ULauncher
         /// <returns>True if announcements can be enabled, false if not</returns>
         public static bool CanSetAnnouncementHighlight()
         {
-            var isVelo = VelopackRuntimeInfo.IsSupported;
+            var isVelo = VelopackLocator.IsCurrentSet && VelopackLocator.Current.CurrentlyInstalledVersion != null;
             if (isVelo)
             {
                 // In some cases Velo's AppContext.BaseDir can return null, so check for
@@ -72,15 +67,14 @@ namespace ULauncher
 #endif
         }
         
-        public override void OnFrameworkInitializationCompleted()
+        private static void ReadInstallLocation()
         {
-            RequestedThemeVariant = Avalonia.Styling.ThemeVariant.Default;
             // Are we running in a bundled environment
-            if (VelopackRuntimeInfo.IsSupported)
+            if (VelopackLocator.IsCurrentSet && VelopackLocator.Current.CurrentlyInstalledVersion != null)
             {
-                var locator = VelopackLocator.GetDefault(null);
+                var locator = VelopackLocator.Current;
                 var loc = locator.RootAppDir;
-                var currPID = locator.CurrentlyInstalledVersionDir;
+                var currPID = locator.AppContentDir;
             }
 
 #if WINDOWS
@@ -95,13 +89,6 @@ namespace ULauncher
                 System.Diagnostics.Debug.WriteLine($"[App] Not running in MSIX context or failed to get package identity: {ex.Message}");
             }
 #endif
-
-            if (ApplicationLifetime is ISingleViewApplicationLifetime singleViewPlatform)
-            {
-                singleViewPlatform.MainView = new MainView();
-            }
-
-            base.OnFrameworkInitializationCompleted();
         }
 
         /// <summary>

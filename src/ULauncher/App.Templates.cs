@@ -85,21 +85,6 @@ namespace ULauncher
             return layoutRoot;
         }
 
-        /// <summary>
-        /// Theme that shows validation errors below the validated control.
-        /// </summary>
-        private static ControlTheme CreateDataValidationErrorsTheme()
-        {
-            return new ControlTheme(typeof(DataValidationErrors))
-            {
-                Setters =
-                {
-                    new Setter(TemplatedControl.TemplateProperty, new FuncControlTemplate<DataValidationErrors>(BuildDataValidationErrorsTemplate)),
-                    new Setter(DataValidationErrors.ErrorTemplateProperty, new FuncDataTemplate<object>((_, _) => BuildErrorList()))
-                }
-            };
-        }
-
         private static Control BuildDataValidationErrorsTemplate(DataValidationErrors owner, INameScope scope)
         {
             var dockPanel = new DockPanel();
@@ -155,7 +140,7 @@ namespace ULauncher
 
         private static void BindToTemplate(AvaloniaObject target, AvaloniaProperty property, AvaloniaProperty templateProperty)
         {
-            IBinding binding = new TemplateBinding(templateProperty);
+            BindingBase binding = new TemplateBinding(templateProperty);
             target.Bind(property, binding);
         }
     }

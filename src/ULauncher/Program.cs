@@ -11,6 +11,8 @@ using System.IO.Compression;
 namespace ULauncher;
 static partial class Program
 {
+    /// <summary>The folder the launcher runs from.</summary>
+    public static string? BaseDirectory => AppContext.BaseDirectory;
 
     [DllImport("user32.dll", EntryPoint = "MessageBox", CharSet = CharSet.Auto, SetLastError = true)]
     public static extern int MessageBox(IntPtr hWnd, string text, string caption, uint type);

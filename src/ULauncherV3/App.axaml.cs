@@ -20,7 +20,6 @@ namespace ULauncher
 {
     public partial class App : Application
     {
-        private Settings? _settings;
         private CancellationTokenSource? _discordUpdateCts;
 
         private ControlTheme CreateSelectableTextBlockTheme()
