@@ -14,7 +14,6 @@ using FluentAvalonia.UI.Controls;
 using System;
 using System.Linq;
 using System.Threading.Tasks;
-using ULauncher.Core.Services;
 using ULauncher.ViewModels;
 using ULauncher.Views;
 
@@ -22,98 +21,42 @@ namespace ULauncher;
 
 public partial class App : Application
 {
-    public override void Initialize()
-    {
-        AvaloniaXamlLoader.Load(this);
-    }
-
-    public override void OnFrameworkInitializationCompleted()
-    {
-        if (ApplicationLifetime is IClassicDesktopStyleApplicationLifetime desktop)
-        {
-            DisableAvaloniaDataAnnotationValidation();
-            desktop.MainWindow = new UpdateWindow();
-
-            _ = Task.Run(async () =>
-            {
-                try
-                {
-                    var cacheDir = ImageCacheService.GetCustomCacheDir();
-                    var hasCache = System.IO.Directory.Exists(cacheDir) &&
-                        System.IO.Directory.GetFiles(cacheDir, "*.png").Length > 0;
-                    if (!hasCache)
-                    {
-                        var global = SupabaseService.Instance;
-                        var games = await global.GetGameLibraryAsync();
-                        var total = games.Count;
-                        foreach (var (g, i) in games.Select((g, i) => (g, i)))
-                        {
-                            var dirPath = cacheDir;
-                            var filePath = System.IO.Path.Combine(dirPath, g.GameId + ".png");
-                            if (!System.IO.File.Exists(filePath))
-                            {
-                                _ = Utils.ImageDownloader.DownloadAndCacheAsync("GameIcons", g.GameId + ".png");
-                            }
-                            UpdateWindow.UpdateImageCacheLabel($"Updating Image Cache ({i + 1}/{total})");
-                        }
-                    }
-                    UpdateWindow.UpdateImageCacheLabel("Image Cache Ready");
-                }
-                catch { }
-            });
-
-            desktop.MainWindow.IsVisible = false;
-        }
-
-        base.OnFrameworkInitializationCompleted();
-    }
-
-    private void DisableAvaloniaDataAnnotationValidation()
-    {
-        // Get an array of plugins to remove
-        var dataValidationPluginsToRemove =
-            BindingPlugins.DataValidators.OfType<DataAnnotationsValidationPlugin>().ToArray();
-
-        // remove each entry found
-        foreach (var plugin in dataValidationPluginsToRemove)
-        {
-            BindingPlugins.DataValidators.Remove(plugin);
-        }
-    }
-
     internal static IControlTemplate CreateScrollBarLineButtonTemplate()
     {
-        return new FuncControlTemplate((parent, scope) =>
+        return new FuncControlTemplate((parent, scope) => CreateLineButtonVisual(scope));
+    }
+
+    // The line button's visual: a rounded root holding the arrow glyph given as the button's content
+    private static Control CreateLineButtonVisual(INameScope scope)
+    {
+        var root = new Border { Name = "Root" };
+        scope.Register("Root", root);
+        root.Bind(Border.BackgroundProperty, new DynamicResourceExtension("ScrollBarButtonBackground"));
+        root.Bind(Border.BorderBrushProperty, new DynamicResourceExtension("ScrollBarButtonBorderBrush"));
+        root.Bind(Border.CornerRadiusProperty, new DynamicResourceExtension("ScrollBarCornerRadius"));
+        root.SetValue(Decorator.PaddingProperty, new Thickness(-1), BindingPriority.Template);
+
+        var arrowGlyph = new FontIcon();
+        root.Child = arrowGlyph;
+        if (Current?.TryFindResource("SymbolThemeFontFamily", out var fontFamily) == true)
+            arrowGlyph.SetValue(FontIcon.FontFamilyProperty, fontFamily, BindingPriority.Template);
+        arrowGlyph.Name = "ArrowGlyph";
+        scope.Register("ArrowGlyph", arrowGlyph);
+        arrowGlyph.Bind(FontIcon.FontSizeProperty, new DynamicResourceExtension("ScrollBarButtonArrowIconFontSize"));
+        arrowGlyph.Bind(FAIconElement.ForegroundProperty, new DynamicResourceExtension("ScrollBarLineButtonForeground"));
+        arrowGlyph.Bind(FontIcon.GlyphProperty, new TemplateBinding(ContentControl.ContentProperty));
+        arrowGlyph.SetValue(Visual.RenderTransformProperty, TransformOperations.Parse("none"), BindingPriority.Template);
+        arrowGlyph.SetValue(Visual.RenderTransformOriginProperty, new RelativePoint(0.5, 0.5, RelativeUnit.Relative), BindingPriority.Template);
+        arrowGlyph.SetValue(Animatable.TransitionsProperty, new Transitions
         {
-            var root = new Border { Name = "Root" };
-            scope.Register("Root", root);
-            root.Bind(Border.BackgroundProperty, new DynamicResourceExtension("ScrollBarButtonBackground"));
-            root.Bind(Border.BorderBrushProperty, new DynamicResourceExtension("ScrollBarButtonBorderBrush"));
-            root.Bind(Border.CornerRadiusProperty, new DynamicResourceExtension("ScrollBarCornerRadius"));
-            root.SetValue(Decorator.PaddingProperty, new Thickness(-1), BindingPriority.Template);
-
-            var arrowGlyph = new FontIcon();
-            root.Child = arrowGlyph;
-            if (Current?.TryFindResource("SymbolThemeFontFamily", out var fontFamily) == true)
-                arrowGlyph.SetValue(FontIcon.FontFamilyProperty, fontFamily, BindingPriority.Template);
-            arrowGlyph.Name = "ArrowGlyph";
-            scope.Register("ArrowGlyph", arrowGlyph);
-            arrowGlyph.Bind(FontIcon.FontSizeProperty, new DynamicResourceExtension("ScrollBarButtonArrowIconFontSize"));
-            arrowGlyph.Bind(FAIconElement.ForegroundProperty, new DynamicResourceExtension("ScrollBarLineButtonForeground"));
-            arrowGlyph.Bind(FontIcon.GlyphProperty, new TemplateBinding(ContentControl.ContentProperty));
-            arrowGlyph.SetValue(Visual.RenderTransformProperty, TransformOperations.Parse("none"), BindingPriority.Template);
-            arrowGlyph.SetValue(Visual.RenderTransformOriginProperty, new RelativePoint(0.5, 0.5, RelativeUnit.Relative), BindingPriority.Template);
-            arrowGlyph.SetValue(Animatable.TransitionsProperty, new Transitions
+            new TransformOperationsTransition
             {
-                new TransformOperationsTransition
-                {
-                    Duration = TimeSpan.FromMilliseconds(16),
-                    Property = Visual.RenderTransformProperty
-                }
-            }, BindingPriority.Template);
+                Duration = TimeSpan.FromMilliseconds(16),
+                Property = Visual.RenderTransformProperty
+            }
+        }, BindingPriority.Template);
 
-            return root;
-        });
+        return root;
     }
 
     internal static ControlTheme CreateScrollBarTheme()
@@ -139,5 +82,27 @@ public partial class App : Application
         theme.Children.Add(disabledStyle);
 
         return theme;
+    }
+
+    // The scroll bar's layout: the Root grid holding the track and its thumb, reversed when vertical
+    internal static IControlTemplate CreateVerticalScrollBarTemplate() => CreateScrollBarTemplate(isDirectionReversed: true);
+
+    internal static IControlTemplate CreateHorizontalScrollBarTemplate() => CreateScrollBarTemplate(isDirectionReversed: false);
+
+    private static IControlTemplate CreateScrollBarTemplate(bool isDirectionReversed)
+    {
+        return new FuncControlTemplate<ScrollBar>((scrollBar, scope) =>
+        {
+            var root = new Grid { Name = "Root" };
+            scope.Register("Root", root);
+            var track = new Track { IsDirectionReversed = isDirectionReversed, Thumb = new Thumb() };
+            track.Bind(Track.MinimumProperty, new TemplateBinding(RangeBase.MinimumProperty));
+            track.Bind(Track.MaximumProperty, new TemplateBinding(RangeBase.MaximumProperty));
+            track.Bind(Track.ValueProperty, new TemplateBinding(RangeBase.ValueProperty) { Mode = BindingMode.TwoWay });
+            track.Bind(Track.ViewportSizeProperty, new TemplateBinding(ScrollBar.ViewportSizeProperty));
+            track.Bind(Track.OrientationProperty, new TemplateBinding(ScrollBar.OrientationProperty));
+            root.Children.Add(track);
+            return root;
+        });
     }
 }

@@ -86,6 +86,37 @@ namespace ULauncher
             };
         }
 
+        // The expander: its header toggle (drawn by BuildExpanderHeaderTemplate) above the ExpanderContent border,
+        // which the theme shows while expanded
+        private static Control BuildExpanderTemplate(TemplatedControl owner, INameScope scope)
+        {
+            var header = new ToggleButton
+            {
+                Name = "ExpanderHeader",
+                Template = new FuncControlTemplate(BuildExpanderHeaderTemplate),
+                HorizontalAlignment = HorizontalAlignment.Stretch,
+                [!ContentControl.ContentProperty] = new TemplateBinding(HeaderedContentControl.HeaderProperty),
+                [!ToggleButton.IsCheckedProperty] = new TemplateBinding(Expander.IsExpandedProperty) { Mode = BindingMode.TwoWay },
+                [DockPanel.DockProperty] = Dock.Top,
+            };
+            scope.Register("ExpanderHeader", header);
+
+            var content = new Border
+            {
+                Name = "ExpanderContent",
+                Child = new ContentPresenter
+                {
+                    Name = "PART_ContentPresenter",
+                    [!ContentPresenter.ContentProperty] = new TemplateBinding(ContentControl.ContentProperty),
+                    [!ContentPresenter.ContentTemplateProperty] = new TemplateBinding(ContentControl.ContentTemplateProperty),
+                },
+            };
+            content.SetValue(Visual.IsVisibleProperty, false, BindingPriority.Template);
+            scope.Register("ExpanderContent", content);
+
+            return new DockPanel { Children = { header, content } };
+        }
+
         private static ControlTheme BuildExpanderTheme()
         {
             return new ControlTheme(typeof(Expander))

@@ -34,6 +34,7 @@ public partial class App : Application
         Resources.MergedDictionaries.Add(CreateResources());
         AddStyles();
         AddNavigationItemThemesAndButtonStyles();
+        AddInfoBarTheme();
     }
 
     private static ResourceDictionary CreateResources()

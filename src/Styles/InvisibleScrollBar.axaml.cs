@@ -1,4 +1,5 @@
 using Avalonia.Controls.Primitives;
+using Avalonia.Markup.Xaml;
 using Avalonia.Styling;
 
 namespace ULauncher.Styles;
@@ -9,4 +10,7 @@ public partial class InvisibleScrollBar : ControlTheme
     {
         InitializeComponent();
     }
+
+    // Avalonia generates InitializeComponent for controls only; a ControlTheme loads its XAML itself.
+    private void InitializeComponent() => AvaloniaXamlLoader.Load(this);
 }

@@ -8,6 +8,7 @@ using System;
 using FluentAvalonia.UI.Windowing;
 using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Controls;
+using Avalonia.Controls.Presenters;
 using Avalonia.Controls.Primitives;
 using Avalonia.Controls.Shapes;
 using Avalonia.Controls.Templates;
@@ -23,9 +24,8 @@ namespace ULauncher;
 
 public partial class App : Application
 {
-    public override void Initialize()
+    private void AddInfoBarTheme()
     {
-        AvaloniaXamlLoader.Load(this);
         Resources[typeof(InfoBar)] = CreateInfoBarTheme();
     }
 
@@ -78,6 +78,96 @@ public partial class App : Application
         theme.Add(foregroundSet);
 
         return theme;
+    }
+
+    // The InfoBar's parts its theme styles: the ContentRoot border holding the severity icon (StandardIconArea with
+    // IconBackground and StandardIcon) or the user's icon (UserIconBox), the Title, the Message, the content and the
+    // action button, and the CloseButton
+    private static Control BuildInfoBarTemplate(InfoBar infoBar, INameScope scope)
+    {
+        var standardIconArea = new Panel
+        {
+            Name = "StandardIconArea",
+            VerticalAlignment = VerticalAlignment.Top,
+            [!Layoutable.MarginProperty] = new DynamicResourceExtension("InfoBarIconMargin"),
+            Children =
+            {
+                new Ellipse { Name = "IconBackground", Width = 16, Height = 16 }.RegisterInNameScope(scope),
+                new FontIcon
+                {
+                    Name = "StandardIcon",
+                    HorizontalAlignment = HorizontalAlignment.Center,
+                    VerticalAlignment = VerticalAlignment.Center,
+                    [!FontIcon.FontFamilyProperty] = new DynamicResourceExtension("SymbolThemeFontFamily"),
+                }.RegisterInNameScope(scope),
+            },
+        }.RegisterInNameScope(scope);
+        standardIconArea.SetValue(Visual.IsVisibleProperty, false, BindingPriority.Template);
+
+        var userIconBox = new Viewbox
+        {
+            Name = "UserIconBox",
+            VerticalAlignment = VerticalAlignment.Top,
+            [!Layoutable.WidthProperty] = new DynamicResourceExtension("InfoBarIconFontSize"),
+            [!Layoutable.MarginProperty] = new DynamicResourceExtension("InfoBarIconMargin"),
+            Child = new FAIconSourceElement { [!FAIconSourceElement.IconSourceProperty] = new TemplateBinding(InfoBar.IconSourceProperty) },
+        }.RegisterInNameScope(scope);
+        userIconBox.SetValue(Visual.IsVisibleProperty, false, BindingPriority.Template);
+
+        var text = new StackPanel
+        {
+            [Grid.ColumnProperty] = 1,
+            [!Layoutable.MarginProperty] = new DynamicResourceExtension("InfoBarPanelVerticalOrientationPadding"),
+            Children =
+            {
+                new TextBlock
+                {
+                    Name = "Title",
+                    [!TextBlock.TextProperty] = new TemplateBinding(InfoBar.TitleProperty),
+                    [!TextBlock.FontSizeProperty] = new DynamicResourceExtension("InfoBarTitleFontSize"),
+                    [!TextBlock.FontWeightProperty] = new DynamicResourceExtension("InfoBarTitleFontWeight"),
+                }.RegisterInNameScope(scope),
+                new TextBlock
+                {
+                    Name = "Message",
+                    TextWrapping = TextWrapping.Wrap,
+                    [!TextBlock.TextProperty] = new TemplateBinding(InfoBar.MessageProperty),
+                    [!TextBlock.FontSizeProperty] = new DynamicResourceExtension("InfoBarMessageFontSize"),
+                }.RegisterInNameScope(scope),
+                new ContentPresenter
+                {
+                    [!ContentPresenter.ContentProperty] = new TemplateBinding(ContentControl.ContentProperty),
+                    [!ContentPresenter.ContentTemplateProperty] = new TemplateBinding(ContentControl.ContentTemplateProperty),
+                },
+                new ContentPresenter { [!ContentPresenter.ContentProperty] = new TemplateBinding(InfoBar.ActionButtonProperty) },
+            },
+        };
+
+        var closeButton = new Button
+        {
+            Name = "CloseButton",
+            VerticalAlignment = VerticalAlignment.Top,
+            Content = new SymbolIcon { Symbol = Symbol.Dismiss },
+            [Grid.ColumnProperty] = 2,
+            [!StyledElement.ThemeProperty] = new TemplateBinding(InfoBar.CloseButtonThemeProperty),
+            [!Button.CommandProperty] = new TemplateBinding(InfoBar.CloseButtonCommandProperty),
+            [!Button.CommandParameterProperty] = new TemplateBinding(InfoBar.CloseButtonCommandParameterProperty),
+        }.RegisterInNameScope(scope);
+
+        return new Border
+        {
+            Name = "ContentRoot",
+            [!Border.BorderBrushProperty] = new TemplateBinding(TemplatedControl.BorderBrushProperty),
+            [!Border.BorderThicknessProperty] = new TemplateBinding(TemplatedControl.BorderThicknessProperty),
+            [!Border.CornerRadiusProperty] = new TemplateBinding(TemplatedControl.CornerRadiusProperty),
+            [!Decorator.PaddingProperty] = new DynamicResourceExtension("InfoBarContentRootPadding"),
+            [!Layoutable.MinHeightProperty] = new DynamicResourceExtension("InfoBarMinHeight"),
+            Child = new Grid
+            {
+                ColumnDefinitions = new ColumnDefinitions("Auto,*,Auto"),
+                Children = { standardIconArea, userIconBox, text, closeButton },
+            },
+        }.RegisterInNameScope(scope);
     }
 
     private static Style CreateSeverityStyle(string pseudoClass, string backgroundKey, string iconBackgroundKey,

@@ -12,6 +12,10 @@ namespace ULauncher
 {
     public partial class App : global::Avalonia.Application
     {
+        // XamlIl's populate override (unset) and populate: the loader's own load of App.axaml.
+        static Action<App>? er;
+        static Action<IServiceProvider, App> es = (sp, app) => global::Avalonia.Markup.Xaml.AvaloniaXamlLoader.Load(sp, app);
+
         static void et(App c)
         {
             if(er != null)
@@ -25,7 +29,7 @@ namespace ULauncher
             {
                 var __root = new ControlTheme()
                 {
-                    TargetType = typeof(ULauncher.Missing.BreadcrumbBar),
+                    TargetType = typeof(BreadcrumbBar),
                     Setters =
                     {
                         new Setter()
@@ -52,7 +56,7 @@ namespace ULauncher
                 __root.Bind(Border.BackgroundProperty, new DynamicResourceExtension("TextControlBackground"));
                 __root.SetValue(Border.CornerRadiusProperty, new CornerRadius(5, 5, 5, 5), BindingPriority.Template);
 
-                var f = new global::FluentAvalonia.UI.Controls.ItemsRepeater();
+                var f = new global::FluentAvalonia.UI.Controls.FAItemsRepeater();
                 __root.Child = f;
                 f.Name = "PART_ItemsRepeater";
                 scope.Register("PART_ItemsRepeater", f);

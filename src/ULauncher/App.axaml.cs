@@ -91,18 +91,6 @@ public partial class App : Application
         this.Styles.Add(buttonStylePressed);
     }
 
-    private static FuncControlTemplate CreateContentPresenterTemplate()
-    {
-        return new FuncControlTemplate((_, _) => new ContentPresenter
-        {
-            [!ContentPresenter.ContentProperty] = new TemplateBinding(ContentControl.ContentProperty).ProvideValue(),
-            [!ContentPresenter.ContentTemplateProperty] = new TemplateBinding(ContentControl.ContentTemplateProperty).ProvideValue(),
-            [!Layoutable.MarginProperty] = new TemplateBinding(TemplatedControl.PaddingProperty).ProvideValue(),
-            [!Layoutable.HorizontalAlignmentProperty] = new TemplateBinding(ContentControl.HorizontalContentAlignmentProperty).ProvideValue(),
-            [!Layoutable.VerticalAlignmentProperty] = new TemplateBinding(ContentControl.VerticalContentAlignmentProperty).ProvideValue()
-        });
-    }
-
     private ControlTheme CreateNavigationViewItemHeaderTheme()
     {
         var theme = new ControlTheme(typeof(NavigationViewItemHeader));

@@ -7,6 +7,7 @@ using Avalonia.Controls;
 using Avalonia.Controls.Presenters;
 using Avalonia.Controls.Primitives;
 using Avalonia.Layout;
+using Avalonia.Markup.Xaml;
 using Avalonia.Markup.Xaml.MarkupExtensions;
 using Avalonia.Markup.Xaml.XamlIl.Runtime;
 using Avalonia.Media;
@@ -22,11 +23,36 @@ partial class App
     private partial class XamlClosure_1
     {
         /// <summary>
+        /// What the markup extensions of a theme built in code ask of their XAML context: the parents being built
+        /// (innermost first, the App last) and the property being set.
+        /// </summary>
+        private sealed class XamlIlContext(IServiceProvider services) : IServiceProvider, IAvaloniaXamlIlParentStackProvider, IProvideValueTarget, IRootObjectProvider
+        {
+            private readonly Stack<object> _parents = new();
+            public object? ProvideTargetProperty { get; set; }
+            public IEnumerable<object> Parents => _parents.Append(RootObject);
+            public object TargetObject => _parents.Peek();
+            public object TargetProperty => ProvideTargetProperty!;
+            public object RootObject => Application.Current!;
+            public object IntermediateRootObject => RootObject;
+            public void PushParent(object parent) => _parents.Push(parent);
+            public void PopParent() => _parents.Pop();
+            public object? GetService(Type serviceType) => serviceType.IsInstanceOfType(this) ? this : services.GetService(serviceType);
+        }
+
+        private static XamlIlContext CreateContext(IServiceProvider sp) => new(sp);
+
+        /// <summary>
+        /// The breadcrumb button's template: the content presenter its styles target.
+        /// </summary>
+        public static object Build_124(IServiceProvider sp) => CreateContentPresenterPanel((INameScope)sp.GetService(typeof(INameScope))!);
+
+        /// <summary>
         /// Local method for #/Resources/Themes/BreadcrumbButtonTheme.axaml
         /// </summary>
         public static unsafe object Build_123(global::System.IServiceProvider sp)
         {
-            global::CompiledAvaloniaXaml.XamlIlContext.Context<global::ULauncher.App> context = CreateContext(sp);
+            XamlIlContext context = CreateContext(sp);
 
             void AddResourceSetter(StyleBase owner, AvaloniaProperty property, string resourceKey)
             {
@@ -34,8 +60,8 @@ partial class App
                 context.PushParent(setter);
                 setter.Property = property;
                 DynamicResourceExtension dynamicResourceExtension = new DynamicResourceExtension(resourceKey);
-                context.ProvideTargetProperty = global::CompiledAvaloniaXaml.XamlIlHelpers.afl();
-                global::Avalonia.Data.IBinding value = dynamicResourceExtension.ProvideValue(context);
+                context.ProvideTargetProperty = property;
+                global::Avalonia.Data.BindingBase value = dynamicResourceExtension.ProvideValue(context);
                 context.ProvideTargetProperty = null;
                 setter.Value = value;
                 context.PopParent();

@@ -8,7 +8,6 @@ using Avalonia.Data;
 using FluentAvalonia.UI.Controls;
 using FluentAvalonia.UI.Media.Animation;
 using FluentAvalonia.UI.Windowing;
-using ULauncher.Missing;
 using System.Runtime;
 
 #if !_SUPERDEBUG_
@@ -40,6 +39,42 @@ namespace ULauncher
 
                 return grid;
             });
+        }
+
+        // A breadcrumb item: its button showing the item's content, the last item's presenter and the chevron after it
+        private static Control BuildBreadcrumbBarItemContent(INameScope scope)
+        {
+            var layoutRoot = new Grid { Name = "PART_LayoutRoot", ColumnDefinitions = new ColumnDefinitions("Auto,Auto") };
+            scope.Register("PART_LayoutRoot", layoutRoot);
+
+            var itemButton = new Button
+            {
+                Name = "PART_ItemButton",
+                Content = new ContentPresenter
+                {
+                    [!ContentPresenter.ContentProperty] = new TemplateBinding(ContentControl.ContentProperty),
+                    [!ContentPresenter.ContentTemplateProperty] = new TemplateBinding(ContentControl.ContentTemplateProperty),
+                },
+            };
+            scope.Register("PART_ItemButton", itemButton);
+            layoutRoot.Children.Add(itemButton);
+
+            var lastItemContentPresenter = new ContentPresenter
+            {
+                Name = "PART_LastItemContentPresenter",
+                [!ContentPresenter.ContentProperty] = new TemplateBinding(ContentControl.ContentProperty),
+                [!ContentPresenter.ContentTemplateProperty] = new TemplateBinding(ContentControl.ContentTemplateProperty),
+            };
+            lastItemContentPresenter.SetValue(Visual.IsVisibleProperty, false, BindingPriority.Template);
+            scope.Register("PART_LastItemContentPresenter", lastItemContentPresenter);
+            layoutRoot.Children.Add(lastItemContentPresenter);
+
+            var chevronTextBlock = new TextBlock { Name = "PART_ChevronTextBlock", Text = "\uE76C", VerticalAlignment = Avalonia.Layout.VerticalAlignment.Center, [Grid.ColumnProperty] = 1 };
+            chevronTextBlock.Bind(TextBlock.FontFamilyProperty, chevronTextBlock.GetResourceObservable("SymbolThemeFontFamily"));
+            scope.Register("PART_ChevronTextBlock", chevronTextBlock);
+            layoutRoot.Children.Add(chevronTextBlock);
+
+            return layoutRoot;
         }
 
         private static FuncControlTemplate<BreadcrumbBarItem> CreateBreadcrumbBarItemTemplate()

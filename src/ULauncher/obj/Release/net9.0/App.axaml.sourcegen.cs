@@ -72,7 +72,7 @@ namespace ULauncher
             public static unsafe object Build_129(IServiceProvider serviceProvider)
             {
                 var template = new ControlTemplate();
-                template.TargetType = typeof(global::ULauncher.Missing.BreadcrumbBarItem);
+                template.TargetType = typeof(BreadcrumbBarItem);
                 template.Content = XamlIlRuntimeHelpers.DeferredTransformationFactoryV3<Control>(
                     (nint)(delegate*<IServiceProvider, object>)&Build_130, serviceProvider);
                 return template;

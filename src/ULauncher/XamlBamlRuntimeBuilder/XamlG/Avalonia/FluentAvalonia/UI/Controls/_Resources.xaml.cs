@@ -5,6 +5,7 @@ using Avalonia.Controls.Presenters;
 using Avalonia.Controls.Primitives;
 using Avalonia.Data;
 using Avalonia.Data.Converters;
+using Avalonia.Input;
 using Avalonia.Layout;
 using Avalonia.Markup.Xaml;
 using Avalonia.Markup.Xaml.MarkupExtensions;
@@ -21,6 +22,11 @@ namespace ULauncher
     {
         private partial class XamlClosure_1
         {
+            /// <summary>
+            /// The dialog title's template: the content presenter of a content control.
+            /// </summary>
+            public static object Build_7(IServiceProvider serviceProvider) => CreateContentPresenterPanel((INameScope)serviceProvider.GetService(typeof(INameScope))!);
+
             public static object Build_6(IServiceProvider serviceProvider)
             {
                 var nameScope = serviceProvider.GetService(typeof(INameScope)) as INameScope;
@@ -151,7 +157,7 @@ namespace ULauncher
                 closeButton.Classes.Add("ContentSecondary");
                 closeButton.Classes.Add("HoverLift");
                 closeButton.SetValue(ContentControl.HorizontalContentAlignmentProperty, HorizontalAlignment.Center, BindingPriority.Template);
-                var isDefaultBinding = new CompiledBindingExtension(new CompiledBindingPathBuilder(1)
+                var isDefaultBinding = new CompiledBindingExtension(new CompiledBindingPathBuilder()
                     .TemplatedParent()
                     .Property(ContentDialog.IsPrimaryButtonEnabledProperty, PropertyInfoAccessorFactory.CreateAvaloniaPropertyAccessor)
                     .Build())
