@@ -39,6 +39,7 @@ public static class NetworkAPI
         APIEndpoint.RedeemSession => $"{AuthBaseUrl}/redeem",
         APIEndpoint.User => $"{AuthBaseUrl}/user",
         APIEndpoint.SignOut => $"{AuthBaseUrl}/sign-out",
+        APIEndpoint.Releases => RemoteServer.Rebase("https://api.vendor.example/api/v1/launcher/releases"),
         _ => throw new ArgumentOutOfRangeException(nameof(endpoint), endpoint, "No address for this endpoint"),
     };
 
@@ -80,4 +81,16 @@ public static class NetworkAPI
         if (wait)
             call.Wait();
     }
+}
+
+/// <summary>
+///     A plain request to one of the launcher's endpoints, through <see cref="NetworkAPI" />.
+/// </summary>
+public class Http
+{
+    /// <summary>
+    ///     GETs the endpoint and calls onSuccess with the answer of a 2xx.
+    /// </summary>
+    public void SendRequest(APIEndpoint endpoint, Action<string> onSuccess) =>
+        NetworkAPI.CallAPI(endpoint, false, body: null!, options: new RequestOptions(), onSuccess: onSuccess); // no body: a GET
 }

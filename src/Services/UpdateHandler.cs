@@ -1,18 +1,24 @@
 using System;
 using System.Threading.Tasks;
+using ULauncher.Utils;
 using Velopack;
 using Velopack.Sources;
 
 namespace ULauncher.Services.Downloads;
 
-// TODO(issue 7): point at UpdateService's check.
+/// <summary>
+///     The update step of the launcher's start: the launcher's one update check (UpdateService's, through
+///     <see cref="ProjectUpdateChecker" />), then <see cref="UpdatedOrRegular" /> with whether an update is available.
+///     A build Velopack did not install is in development mode: no update.
+/// </summary>
 public static class UpdateHandler
 {
     public static event Action<bool>? UpdatedOrRegular;
 
-    public static Task InitAsync(IUpdateSource source, UpdateOptions options)
+    // The check's source and options are UpdateService's own; the ones given here are not used.
+    public static async Task InitAsync(IUpdateSource source, UpdateOptions options)
     {
-        UpdatedOrRegular?.Invoke(false);
-        return Task.CompletedTask;
+        await Task.Yield(); // App subscribes to UpdatedOrRegular right after this call
+        UpdatedOrRegular?.Invoke(await ProjectUpdateChecker.Instance.CheckForUpdatesAsync());
     }
 }

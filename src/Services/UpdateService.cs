@@ -10,7 +10,7 @@ namespace ULauncher.Services;
 /// </summary>
 public class UpdateService
 {
-    private const string UpdateUrl = "https://updates.example/suite";
+    private static string UpdateUrl => RemoteServer.Rebase("https://updates.example/suite");
 
     private readonly UpdateManager? _updateManager;
     private readonly bool _isInstalled;

@@ -40,8 +40,17 @@ namespace ULauncher.Views.Pages;
 
 public partial class HomePage : UserControl
 {
+    /// <summary>The home page last made, told when an update is found.</summary>
+    public static HomePage? Instance { get; private set; }
+
     public HomePage()
     {
         InitializeComponent();
+        Instance = this;
+    }
+
+    // The home page holds no update button: nothing to change.
+    public void UpdateButtonState()
+    {
     }
 }

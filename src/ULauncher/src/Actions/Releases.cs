@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Text.Json.Serialization;
-using ULauncher.Windows;
 using Velopack;
 
 namespace ULauncher;
@@ -32,7 +31,7 @@ public struct Release
     // compare with ReleaseEntry
     public readonly bool Equals(ReleaseEntry other)
     {
-        if (Version != other.Version)
+        if (Version != other.Version.ToString())
             return false;
         if (Url != other.BaseUrl)
             return false;

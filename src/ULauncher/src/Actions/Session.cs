@@ -4,6 +4,8 @@ using System.Net.Http;
 using System.Text.Json;
 using Velopack;
 using Velopack.Sources;
+using ULauncher.Views.Pages;
+using Semver = NuGet.Versioning.NuGetVersion;
 
 namespace ULauncher;
 
@@ -64,12 +66,12 @@ public static partial class Actions
                         "6.0.0",
                         release.Version);
 
-                    LatestRelease = new UpdateInfo(asset, [], asset);
+                    LatestRelease = new UpdateInfo(asset, false, asset);
                 }
                 else
                 {
                     VelopackAsset[] assets = [.. releases.Select(r =>
-                        VelopackAsset.FromDto(r.Identifier, r.Version, r.FileSize, r.Url, r.Url, type: VelopackAssetType.Full))];
+                        new VelopackAsset { PackageId = r.Identifier, Version = SemanticVersion.Parse(r.Version), Size = r.FileSize, FileName = r.Url, Type = VelopackAssetType.Full })];
 
                     // create the update info
                     GithubSource _source = new(
@@ -80,22 +82,21 @@ public static partial class Actions
                     UpdateManager _manager = new(_source);
                     LatestRelease = new UpdateInfo
                     (
-                        _manager.CurrentVersion?.BaseVersion is not null
+                        assets[Array.FindLastIndex(releases, x => string.Equals(x.Channel, Globals.ReleaseChannel, StringComparison.OrdinalIgnoreCase))],
+                        false,
+                        _manager.CurrentVersion is not null
                             ? new VelopackAsset
                             {
-                                Version = _manager.CurrentVersion.BaseVersion,
+                                Version = _manager.CurrentVersion,
                                 Type = VelopackAssetType.Full,
-                                TargetFrameworkVersion = "6.0.0"
                             }
-                            : null,
-                        [],
-                        assets.Last(x => string.Equals(x.Channel, Globals.ReleaseChannel, StringComparison.OrdinalIgnoreCase))
+                            : null
                     );
                 }
 
                 // eventually retrieve version and branch info from storage - done after an update to persist version number
                 string version = LatestRelease.TargetFullRelease.Version.ToString();
-                string channel = LatestRelease.TargetFullRelease.Channel;
+                string channel = Globals.ReleaseChannel;
 
                 if (!string.IsNullOrEmpty(await IOManager.TryReadTextAsync(VersionMetadataPath)))
                 {
