@@ -20,19 +20,12 @@ using System.Linq;
 
 namespace ULauncher;
 
-public class App : Application
+public partial class App : Application
 {
-    public override void Initialize()
+    private void AddToggleButtonTheme()
     {
-        AvaloniaXamlLoader.Load(this);
-    }
-
-    public override void OnFrameworkInitializationCompleted()
-    {
-        var vm = new MainViewModel();
-
         // Toggle button theme that automatically colors the chevron icon
-        Styles.Add(new ControlTheme(typeof(ToggleButton))
+        Resources.Add(typeof(ToggleButton), new ControlTheme(typeof(ToggleButton))
         {
             Setters = {
                 new Setter(TemplatedControl.ForegroundProperty, new DynamicResourceExtension("TextControlButtonForeground")),
@@ -68,10 +61,10 @@ public class App : Application
                 new Setter(Border.BorderBrushProperty, new DynamicResourceExtension("TextBoxDeleteButtonBorderBrush"))
             }
         },
-        new Style(x => x.Nesting().Class(":pointerover").Template().OfType<FluentAvalonia.UI.Controls.FontIcon>().Name("Glyph"))
+        new Style(x => x.Nesting().Class(":pointerover").Template().OfType<FluentAvalonia.UI.Controls.FAFontIcon>().Name("Glyph"))
         {
             Setters = {
-                new Setter(FluentAvalonia.UI.Controls.FontIcon.ForegroundProperty, new DynamicResourceExtension("TextControlButtonForegroundPointerOver"))
+                new Setter(FluentAvalonia.UI.Controls.FAFontIcon.ForegroundProperty, new DynamicResourceExtension("TextControlButtonForegroundPointerOver"))
             }
         },
         new Style(x => x.Nesting().Class(":pressed").Template().OfType<Border>().Name("ButtonLayoutGrid"))
@@ -81,25 +74,25 @@ public class App : Application
                 new Setter(Border.BorderBrushProperty, new DynamicResourceExtension("TextControlButtonBorderBrushPressed"))
             }
         },
-        new Style(x => x.Nesting().Class(":pressed").Template().OfType<FluentAvalonia.UI.Controls.FontIcon>().Name("Glyph"))
+        new Style(x => x.Nesting().Class(":pressed").Template().OfType<FluentAvalonia.UI.Controls.FAFontIcon>().Name("Glyph"))
         {
             Setters = {
-                new Setter(FluentAvalonia.UI.Controls.FontIcon.ForegroundProperty, new DynamicResourceExtension("TextControlButtonForegroundPressed"))
+                new Setter(FluentAvalonia.UI.Controls.FAFontIcon.ForegroundProperty, new DynamicResourceExtension("TextControlButtonForegroundPressed"))
             }
         },
                 // Style for the checked state to keep the same color when selecting
-        new Style(x => x.Nesting().Class(":checked").Template().OfType<FluentAvalonia.UI.Controls.FontIcon>().Name("Glyph"))
+        new Style(x => x.Nesting().Class(":checked").Template().OfType<FluentAvalonia.UI.Controls.FAFontIcon>().Name("Glyph"))
         {
             Setters = {
-                new Setter(FluentAvalonia.UI.Controls.FontIcon.ForegroundProperty, new DynamicResourceExtension("TextControlButtonForegroundPressed"))
+                new Setter(FluentAvalonia.UI.Controls.FAFontIcon.ForegroundProperty, new DynamicResourceExtension("TextControlButtonForegroundPressed"))
             }
         },
 
         // Pointer-over color for the checked state while pressed
-        new Style(x => x.Nesting().Class(":checked").Class(":pressed").Template().OfType<FluentAvalonia.UI.Controls.FontIcon>().Name("Glyph"))
+        new Style(x => x.Nesting().Class(":checked").Class(":pressed").Template().OfType<FluentAvalonia.UI.Controls.FAFontIcon>().Name("Glyph"))
         {
             Setters = {
-                new Setter(FluentAvalonia.UI.Controls.FontIcon.ForegroundProperty, new DynamicResourceExtension("TextControlButtonForegroundPointerOver"))
+                new Setter(FluentAvalonia.UI.Controls.FAFontIcon.ForegroundProperty, new DynamicResourceExtension("TextControlButtonForegroundPointerOver"))
             }
         },
 
@@ -111,45 +104,5 @@ public class App : Application
                 }
             }
         });
-
-
-        Settings settings = SettingsManager.GetSettings();
-        ThemeController themeController = new(settings);
-
-        if (ApplicationLifetime is IClassicDesktopStyleApplicationLifetime desktop)
-        {
-            Window window = new MainWindow();
-
-            window.Opened += async (s, args) =>
-            {
-                // If client is logged in and upload settings is allowed, backup settings to cloud
-                if (settings.CloudSettingsSync && vm.SessionManager != null && vm.DatabaseManager != null && vm.SessionManager.Session != null)
-                {
-                    // Get current timestamp
-                    var now = DateTimeOffset.UtcNow;
-
-                    // Set lastTimeSettingsBackupUpload to current timestamp and write to file
-                    IEnableLogger.Log($"Uploading settings to cloud: {DateTimeOffset.UtcNow}");
-                    settings.LastDateTimeSettingsCloudSync = now;
-                    SettingsManager.WriteSettings(settings);
-
-                    var result = await vm.DatabaseManager.UploadOrUpdateSettings();
-
-                    switch (result)
-                    {
-                        case true: IEnableLogger.Log("Uploaded settings successfully"); break;
-                        case false: IEnableLogger.Log("Failed to upload settings"); break;
-                        default: IEnableLogger.Log("Failed to upload settings, encountered unexpected error"); break;
-                    }
-                }
-
-            };
-
-            
-
-            desktop.MainWindow = window;
-        }
-
-        base.OnFrameworkInitializationCompleted();
     }
 }

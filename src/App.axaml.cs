@@ -119,10 +119,9 @@ public partial class App : Application
             return;
         }
 
-        if (ApplicationLifetime is IClassicDesktopStyleApplicationLifetime desktop)
-        {
-            desktop.MainWindow = new MainWindow { DataContext = new MainWindowViewModel() };
-        }
+        AddToggleButtonTheme();
+        OpenMainWindow();
+        StartCommandServer();
 
         base.OnFrameworkInitializationCompleted();
     }

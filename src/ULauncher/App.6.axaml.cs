@@ -24,12 +24,8 @@ public partial class App : Application
 {
     internal static readonly FuncControlTemplate<TreeViewItem> TreeViewItemTemplate = new(BuildTreeViewItemTemplate);
 
-    public override void Initialize()
-    {
-        AvaloniaXamlLoader.Load(this);
-    }
-
-    public override void OnFrameworkInitializationCompleted()
+    // The main window and the command line: a .urun file, install://, updateaction:// and solsania:// links.
+    private void OpenMainWindow()
     {
         TextBoxValidation textBoxValidation = new TextBoxValidation();
 
@@ -49,7 +45,7 @@ public partial class App : Application
                 {    
                     var model = desktop.MainWindow.DataContext as MainWindowViewModel;
                     model?.RunUrunFile(cleanedArgs);
-                    desktop.Shutdown();
+                    Avalonia.Threading.Dispatcher.UIThread.Post(() => desktop.Shutdown()); // once the lifetime runs
                 }
                 else if (args.Any(f => f.StartsWith("install://")))
                 {
@@ -68,8 +64,6 @@ public partial class App : Application
                 }
             }
         }
-
-        base.OnFrameworkInitializationCompleted();
     }
 
     private static Control BuildTreeViewItemTemplate(TreeViewItem item, INameScope scope)

@@ -335,6 +335,47 @@ public partial class MainWindowViewModel : ViewModelBase
     {
         IsLoginOverlayVisible = false;
     }
+
+    // The command line (App): a .urun file holds the AppId of a game of the library; launched as Play does.
+    public bool RunUrunFile(string[] args)
+    {
+        string? urun = args.FirstOrDefault(a => a.EndsWith(".urun", StringComparison.OrdinalIgnoreCase));
+        string appId = File.Exists(urun) ? File.ReadAllText(urun).Trim() : "";
+        string library = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "UHub", "managed_games.json");
+        var game = File.Exists(library) ? System.Text.Json.JsonSerializer.Deserialize<List<ManagedGame>>(File.ReadAllText(library))?.FirstOrDefault(g => g.AppId == appId) : null;
+        if (game == null)
+        {
+            FileLoggerService.LogWarning($"{urun}: no game of the library has the AppId '{appId}'.");
+            return false;
+        }
+        new GamesViewModel().LaunchGameCommand.Execute(game);
+        return true;
+    }
+
+    // install://<steam app id> adds that Steam game to the library.
+    public Task<bool> RunProtocol(string[] args) =>
+        ULauncher.Utils.CommandLineInstallHandler.TryInstallAppByIdAsync(args.First(a => a.StartsWith("install://"))["install://".Length..].Trim('/'), this);
+
+    // updateaction:// runs the update, as the Update Required overlay's Update Now does.
+    public async Task RunUpdateProtocol(string[] args)
+    {
+        await CheckForUpdatesAsync();
+        await DownloadAndApplyUpdateAsync();
+    }
+
+    // solsania://<address> opens https://<address>.
+    public void OpenCreatorStudioLink(string[] args)
+    {
+        string target = "https://" + args.First(a => a.StartsWith("solsania://"))["solsania://".Length..];
+        try
+        {
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(target) { UseShellExecute = true });
+        }
+        catch (Exception ex)
+        {
+            FileLoggerService.LogError($"Could not open {target}", ex);
+        }
+    }
 }
 
 
