@@ -29,7 +29,7 @@ public partial class App : Application
     public override void OnFrameworkInitializationCompleted()
     {
         // Raised once the first window is up, whichever window that is (Program.Main waits for it).
-        Avalonia.Threading.Dispatcher.UIThread.Post(() => LoadFinished?.Invoke(this, EventArgs.Empty), Avalonia.Threading.DispatcherPriority.Background);
+        Avalonia.Threading.Dispatcher.UIThread.Post(() => LoadFinished?.Invoke(this, EventArgs.Empty));
 
         UpdateOptions updOptions = new()
         {
