@@ -1,5 +1,7 @@
+using System;
 using Avalonia.Controls;
 using Avalonia.Layout;
+using Avalonia.Markup.Xaml.MarkupExtensions;
 
 namespace FluentAvalonia.UI.Controls;
 
@@ -8,9 +10,12 @@ namespace FluentAvalonia.UI.Controls;
 /// </summary>
 public abstract class GateWindow : Window
 {
+    protected override Type StyleKeyOverride => typeof(Window);
+
     protected GateWindow(string message)
     {
         Title = "USuite";
+        this[!BackgroundProperty] = new DynamicResourceExtension("SolidBackgroundFillColorBaseBrush");
         Width = 460;
         Height = 160;
         WindowStartupLocation = WindowStartupLocation.CenterScreen;
