@@ -59,9 +59,10 @@ public static class NetworkAPI
     }
 
     /// <summary>
-    ///     POSTs body to the endpoint and calls onSuccess with the answer of a 2xx; with wait, returns when done.
+    ///     POSTs body to the endpoint (GETs it without one) and calls onSuccess with the answer of a 2xx; with wait,
+    ///     returns when done.
     /// </summary>
-    public static void CallAPI(APIEndpoint endpoint, bool wait, string body, RequestOptions options, Action<string> onSuccess)
+    public static void CallAPI(APIEndpoint endpoint, bool wait, string? body, RequestOptions options, Action<string> onSuccess)
     {
         Task call = Task.Run(async () =>
         {
@@ -92,5 +93,5 @@ public class Http
     ///     GETs the endpoint and calls onSuccess with the answer of a 2xx.
     /// </summary>
     public void SendRequest(APIEndpoint endpoint, Action<string> onSuccess) =>
-        NetworkAPI.CallAPI(endpoint, false, body: null!, options: new RequestOptions(), onSuccess: onSuccess); // no body: a GET
+        NetworkAPI.CallAPI(endpoint, false, body: null, options: new RequestOptions(), onSuccess: onSuccess);
 }

@@ -341,7 +341,7 @@ public partial class MainWindowViewModel : ViewModelBase
     {
         string? urun = args.FirstOrDefault(a => a.EndsWith(".urun", StringComparison.OrdinalIgnoreCase));
         string appId = File.Exists(urun) ? File.ReadAllText(urun).Trim() : "";
-        string library = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "UHub", "managed_games.json");
+        string library = Path.Combine(ULauncher.Extensions.Config.AppDataFolder, "managed_games.json");
         var game = File.Exists(library) ? System.Text.Json.JsonSerializer.Deserialize<List<ManagedGame>>(File.ReadAllText(library))?.FirstOrDefault(g => g.AppId == appId) : null;
         if (game == null)
         {
