@@ -58,6 +58,7 @@ namespace ULauncher
                     Debug.Fail(ex.Message);
                 }
 
+                stream.Position = 0; // read the saved PNG back from its start
                 var image = Image.FromStream(stream, false);
                 return image;
             }

@@ -107,6 +107,22 @@ public class AddGameTests
         Assert.Equal("This game is already managed.", install.StatusMessage);
     }
 
+    [AvaloniaFact]
+    public async Task With_an_unreadable_library_the_scan_hides_none_and_add_to_library_keeps_the_file()
+    {
+        using var steam = new FakeSteamLibrary().Manifest("480001", "Lumen Harbor", "LumenHarbor");
+        FakeSteamLibrary.UnrealGame(Path.Combine(FakeSteamLibrary.Common, "LumenHarbor"), "LumenHarbor");
+        Directory.CreateDirectory(Path.GetDirectoryName(FakeSteamLibrary.LibraryFile)!);
+        File.WriteAllText(FakeSteamLibrary.LibraryFile, "[{\"AppId\":\"480002\",\"Na");
+
+        var install = await Scan();
+        install.SelectedGame = Assert.Single(install.FilteredGames);
+        await install.InstallGameCommand.ExecuteAsync(null);
+
+        Assert.StartsWith("Error installing game:", install.StatusMessage);
+        Assert.Equal("[{\"AppId\":\"480002\",\"Na", File.ReadAllText(FakeSteamLibrary.LibraryFile));
+    }
+
     [AvaloniaTheory]
     [InlineData("Binaries,Content", null, true)]
     [InlineData("Config", null, false)]

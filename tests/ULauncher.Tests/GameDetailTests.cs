@@ -157,6 +157,25 @@ public sealed class GameDetailTests : IDisposable
     }
 
     [AvaloniaFact]
+    public async Task Remove_with_an_unreadable_library_reports_the_error_and_keeps_the_file()
+    {
+        var game = Game();
+        SaveLibrary(game, Game("480002"));
+        var page = new GameDetailViewModel(game);
+        await Until(() => page.ShowULoaderBanner);
+        var truncated = File.ReadAllText(LibraryPath)[..40];
+        File.WriteAllText(LibraryPath, truncated);
+        var deleted = false;
+        page.GameDeletedRequested += (_, _) => deleted = true;
+
+        await page.DeleteGameCommand.ExecuteAsync(null);
+
+        Assert.False(deleted);
+        Assert.StartsWith("Error removing game:", page.StatusMessage);
+        Assert.Equal(truncated, File.ReadAllText(LibraryPath));
+    }
+
+    [AvaloniaFact]
     public async Task UEditor_2_signed_out_goes_to_the_login_page_and_Back_to_the_games()
     {
         SaveLibrary();

@@ -90,4 +90,22 @@ public class GameLibraryTests
         games.LaunchGameCommand.Execute(Game("480001", "Gone", Path.Combine(FakeSteamLibrary.Common, "Gone")));
         Assert.Equal("Game executable not found.", games.StatusMessage);
     }
+
+    [AvaloniaFact]
+    public async Task An_unreadable_library_is_an_error_and_delete_keeps_the_file()
+    {
+        using var steam = new FakeSteamLibrary();
+        WriteLibrary(Game("480001", "LumenHarbor", Path.Combine(FakeSteamLibrary.Common, "LumenHarbor")));
+        var games = new GamesViewModel();
+        await Until(() => !games.IsLoading);
+        const string truncated = "[{\"AppId\":\"480001\",\"Na";
+        File.WriteAllText(FakeSteamLibrary.LibraryFile, truncated);
+
+        await games.DeleteGameCommand.ExecuteAsync(games.Games.Single());
+        Assert.StartsWith("Error removing game:", games.StatusMessage);
+        Assert.Equal(truncated, File.ReadAllText(FakeSteamLibrary.LibraryFile));
+
+        await games.LoadGamesCommand.ExecuteAsync(null);
+        Assert.StartsWith("Error loading games:", games.StatusMessage);
+    }
 }

@@ -331,10 +331,10 @@ public partial class GameDetailViewModel : ViewModelBase
         IsInstallingULoader = true;
         ULoaderInstallProgress = 0;
         StatusMessage = "Downloading ULoader...";
+        var tempZipPath = Path.Combine(Path.GetTempPath(), "uloader.zip");
 
         try
         {
-            var tempZipPath = Path.Combine(Path.GetTempPath(), "uloader.zip");
 
             using (var response = await HttpClient.GetAsync(ULoaderDownloadUrl, HttpCompletionOption.ResponseHeadersRead))
             {
@@ -399,11 +399,6 @@ public partial class GameDetailViewModel : ViewModelBase
             Game.ULoaderInstalledFiles = installedFiles;
             await SaveGameDataAsync();
 
-            if (File.Exists(tempZipPath))
-            {
-                File.Delete(tempZipPath);
-            }
-
             ULoaderInstallProgress = 100;
             StatusMessage = "ULoader installed successfully!";
             HasULoaderInstalled = true;
@@ -434,6 +429,11 @@ public partial class GameDetailViewModel : ViewModelBase
         }
         finally
         {
+            if (File.Exists(tempZipPath))
+            {
+                File.Delete(tempZipPath);
+            }
+
             IsInstallingULoader = false;
             ULoaderInstallProgress = 0;
         }
@@ -608,6 +608,7 @@ public partial class GameDetailViewModel : ViewModelBase
         IsInstallingUEditor2 = true;
         UEditor2InstallProgress = 0;
         UEditor2InstallStatus = $"Installing ElsaRio 2 for {Game.Name}...";
+        var tempBuildZip = Path.Combine(Path.GetTempPath(), $"ueditor2_build_{Game.AppId}.zip");
 
         try
         {
@@ -619,7 +620,6 @@ public partial class GameDetailViewModel : ViewModelBase
             }
 
             var buildZipUrl = $"{GameBuildsBaseUrl}/{Game.AppId}/build.zip";
-            var tempBuildZip = Path.Combine(Path.GetTempPath(), $"ueditor2_build_{Game.AppId}.zip");
 
             UEditor2InstallStatus = "Downloading UEditor2 base files...";
             await DownloadFileWithProgressAsync(buildZipUrl, tempBuildZip, 0, 40);
@@ -660,12 +660,6 @@ public partial class GameDetailViewModel : ViewModelBase
 
             UEditor2InstallProgress = 55;
 
-            // Clean up temp file
-            if (File.Exists(tempBuildZip))
-            {
-                File.Delete(tempBuildZip);
-            }
-
             // Save version to game data
             Game.UEditor2Version = remoteVersion.Trim();
             Game.UEditor2InstalledFiles = installedFiles;
@@ -692,6 +686,12 @@ public partial class GameDetailViewModel : ViewModelBase
         }
         finally
         {
+            // Clean up temp file
+            if (File.Exists(tempBuildZip))
+            {
+                File.Delete(tempBuildZip);
+            }
+
             IsInstallingUEditor2 = false;
             UEditor2InstallProgress = 0;
         }
@@ -741,6 +741,7 @@ public partial class GameDetailViewModel : ViewModelBase
         catch (Exception ex)
         {
             System.Diagnostics.Debug.WriteLine($"Error saving game data: {ex.Message}");
+            throw; // the caller reports the failure: its installed files are not tracked
         }
     }
 
@@ -1278,7 +1279,7 @@ enable_console={EnableConsole.ToString().ToLowerInvariant()}
         catch (Exception ex)
         {
             System.Diagnostics.Debug.WriteLine($"Error loading managed games: {ex.Message}");
-            return new List<ManagedGame>();
+            throw; // an unreadable library is an error, not an empty one: saving over it would lose every game
         }
     }
 

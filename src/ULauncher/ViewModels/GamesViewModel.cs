@@ -176,7 +176,7 @@ public partial class GamesViewModel : ViewModelBase
         }
         catch
         {
-            return new List<ManagedGame>();
+            throw; // an unreadable library is an error, not an empty one: saving over it would lose every game
         }
     }
 

@@ -128,8 +128,10 @@ public partial class InstallViewModel : ViewModelBase
         StatusMessage = forceRefresh ? "Scanning Steam libraries..." : "Checking cache...";
         DiscoveredGames.Clear();
 
-        // Load managed games to exclude already installed ones
-        var managedGames = await LoadManagedGamesAsync();
+        // Load managed games to exclude already installed ones (an unreadable library hides none; adding to it reports the error)
+        List<ManagedGame> managedGames;
+        try { managedGames = await LoadManagedGamesAsync(); }
+        catch (Exception) { managedGames = new List<ManagedGame>(); }
         _managedGamePaths = new HashSet<string>(managedGames.Select(g => g.FilePath), StringComparer.OrdinalIgnoreCase);
         OnPropertyChanged(nameof(FilteredGames));
 
@@ -1258,10 +1260,11 @@ public partial class InstallViewModel : ViewModelBase
                 // Check if this sibling's name matches the folder name
                 var normalizedSiblingName = NormalizeForComparison(sibling.Name);
                 
-                // Exact normalized match or name contains folder or folder contains name
-                if (normalizedSiblingName == normalizedFolder ||
+                // Exact normalized match or name contains folder or folder contains name (a name with no letters or digits left takes no part)
+                if (normalizedSiblingName.Length > 0 && normalizedFolder.Length > 0 &&
+                    (normalizedSiblingName == normalizedFolder ||
                     normalizedSiblingName.Contains(normalizedFolder, StringComparison.OrdinalIgnoreCase) ||
-                    normalizedFolder.Contains(normalizedSiblingName, StringComparison.OrdinalIgnoreCase))
+                    normalizedFolder.Contains(normalizedSiblingName, StringComparison.OrdinalIgnoreCase)))
                 {
                     FileLoggerService.LogInfo($"    [Tier 1] ✓ Manifest name match: '{sibling.Name}' (AppID: {sibling.AppId})");
                     // Retrieve full metadata if available, otherwise construct minimal
@@ -1409,25 +1412,27 @@ public partial class InstallViewModel : ViewModelBase
             var normalizedName = NormalizeForComparison(metadata.Name);
             
             int score = 0;
+            // A name or folder with no letters or digits left gives no normalized signal, only the token overlap below
+            bool comparable = normalizedName.Length > 0 && normalizedFolder.Length > 0;
 
             // Exact normalized match (strongest signal)
-            if (normalizedName == normalizedFolder)
+            if (comparable && normalizedName == normalizedFolder)
             {
                 score = 100;
             }
             // Name ends with folder name
             // e.g., "Shivering_Isles" → "TheElderScrollsIVShiveringIsles" ENDS WITH "shiveringisles"
-            else if (normalizedName.EndsWith(normalizedFolder, StringComparison.OrdinalIgnoreCase))
+            else if (comparable && normalizedName.EndsWith(normalizedFolder, StringComparison.OrdinalIgnoreCase))
             {
                 score = 80;
             }
             // Name contains folder name
-            else if (normalizedName.Contains(normalizedFolder, StringComparison.OrdinalIgnoreCase))
+            else if (comparable && normalizedName.Contains(normalizedFolder, StringComparison.OrdinalIgnoreCase))
             {
                 score = 60;
             }
             // Folder name contains name
-            else if (normalizedFolder.Contains(normalizedName, StringComparison.OrdinalIgnoreCase))
+            else if (comparable && normalizedFolder.Contains(normalizedName, StringComparison.OrdinalIgnoreCase))
             {
                 score = 40;
             }
@@ -1615,7 +1620,7 @@ public partial class InstallViewModel : ViewModelBase
         catch (Exception ex)
         {
             FileLoggerService.LogError("Error loading managed games", ex);
-            return new List<ManagedGame>();
+            throw; // an unreadable library is an error, not an empty one: saving over it would lose every game
         }
     }
 
