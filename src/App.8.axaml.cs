@@ -39,22 +39,29 @@ public partial class App : Application
                 {
                     using (var server = new System.IO.Pipes.NamedPipeServerStream(pipeName, System.IO.Pipes.PipeDirection.In, 1, System.IO.Pipes.PipeTransmissionMode.Byte, System.IO.Pipes.PipeOptions.Asynchronous))
                     {
-                        await server.WaitForConnectionAsync();
-                        using (var sr = new System.IO.StreamReader(server))
+                        try
                         {
-                            var line = await sr.ReadLineAsync();
-                            if (!string.IsNullOrEmpty(line))
+                            await server.WaitForConnectionAsync();
+                            using (var sr = new System.IO.StreamReader(server))
                             {
-                                var parts = line.Split(' ');
-                                if (parts.Length >= 1 && parts[0] == "install" && parts.Length >= 2)
+                                var line = await sr.ReadLineAsync();
+                                if (!string.IsNullOrEmpty(line))
                                 {
-                                    var id = parts[1];
-                                    Avalonia.Threading.Dispatcher.UIThread.Post(async () =>
+                                    var parts = line.Split(' ');
+                                    if (parts.Length >= 1 && parts[0] == "install" && parts.Length >= 2)
                                     {
-                                        await ULauncher.Utils.CommandLineInstallHandler.TryInstallAppByIdAsync(id, main);
-                                    });
+                                        var id = parts[1];
+                                        Avalonia.Threading.Dispatcher.UIThread.Post(async () =>
+                                        {
+                                            await ULauncher.Utils.CommandLineInstallHandler.TryInstallAppByIdAsync(id, main);
+                                        });
+                                    }
                                 }
                             }
+                        }
+                        catch (System.IO.IOException)
+                        {
+                            // a client that broke off mid-line: the next one is served
                         }
                     }
                 }

@@ -17,7 +17,7 @@ public static class IOManager
         {
             return File.Exists(path) ? await File.ReadAllTextAsync(path) : null;
         }
-        catch (IOException)
+        catch (Exception ex) when (ex is IOException or UnauthorizedAccessException)
         {
             return null;
         }

@@ -41,10 +41,12 @@ internal static partial class Program
         // takes the first chance to hijack the projects main method. Therefore, the Main method wouldn't run
         // at the supposed point from the programmer's intuition.
         ManualResetEvent sync = new(false);
-        new Thread(() => BuildAvaloniaApp().StartWithClassicDesktopLifetime(args)).Start();
-
-        // We must resume the Main method when all loading is completely done.
+        // We must resume the Main method when all loading is completely done (subscribed before the app can finish).
         App.LoadFinished += (_, _) => sync.Set();
+        Thread uiThread = new(() => BuildAvaloniaApp().StartWithClassicDesktopLifetime(args));
+        uiThread.TrySetApartmentState(ApartmentState.STA); // as [STAThread] asks, for the UI thread (clipboard, drag and drop on Windows)
+        uiThread.Start();
+
         sync.WaitOne();
     }
 

@@ -65,7 +65,14 @@ public static partial class Transfer
         if (File.Exists(sessionFile))
         {
             string sessionData = File.ReadAllText(sessionFile);
-            Credentials? savedCreds = JsonSerializer.Deserialize<Credentials>(sessionData);
+            Credentials? savedCreds = null;
+            try
+            {
+                savedCreds = JsonSerializer.Deserialize<Credentials>(sessionData);
+            }
+            catch (JsonException)
+            {
+            }
             if (savedCreds is null)
             {
                 Console.WriteLine("Error reading session file");

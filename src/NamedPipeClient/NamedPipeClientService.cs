@@ -64,7 +64,7 @@ public static class PipeClientExtensions
             }
 
             lastResponse = await service.SendAsync(command, payload, cancellationToken);
-            if (lastResponse.Success)
+            if (lastResponse?.Success == true)
             {
                 return lastResponse;
             }

@@ -100,6 +100,7 @@ public class PipeClient : IPipeClient
     public async Task<bool> ConnectAsync(CancellationToken cancellationToken = default)
     {
         if (IsConnected) return true;
+        Disconnect(); // a pipe the server broke is released, and reported, before the next one
 
         try
         {

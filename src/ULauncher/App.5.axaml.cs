@@ -46,6 +46,7 @@ namespace ULauncher
                 {
                     var updaterPath = Path.Combine(searchPath, "..", "Update.exe");
                     var version = System.Diagnostics.FileVersionInfo.GetVersionInfo(updaterPath);
+                    isVelo = new Version(version.FileMajorPart, version.FileMinorPart, version.FileBuildPart) > new Version(1, 1, 9);
                 }
             }
 #if WINDOWS

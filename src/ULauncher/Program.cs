@@ -27,6 +27,7 @@ private static void InstallRedistributable()
         using (HttpClient httpClient = new HttpClient())
         {
             HttpResponseMessage response = httpClient.GetAsync(downloadUrl).GetAwaiter().GetResult();
+            response.EnsureSuccessStatusCode();
             using (FileStream fileStream = new FileStream(tempPath, FileMode.Create))
             {
                 response.Content.CopyToAsync(fileStream).GetAwaiter().GetResult();
@@ -41,7 +42,11 @@ private static void InstallRedistributable()
             Verb = "runas"
         };
         
-        Process.Start(startInfo)?.WaitForExit();
+        using Process? installer = Process.Start(startInfo);
+        installer?.WaitForExit();
+        // 3010: installed, Windows completes it at its next restart
+        if (installer is not null && installer.ExitCode is not (0 or 3010))
+            throw new InvalidOperationException($"The installer exited with code {installer.ExitCode}.");
         
         MessageBox(IntPtr.Zero, 
                   "Installation completed. Please restart the application.",

@@ -1,6 +1,7 @@
 using System.IO.Pipes;
 using Avalonia.Headless.XUnit;
 using ULauncher.Models;
+using ULauncher.Services;
 using ULauncher.ViewModels;
 using static ULauncher.Tests.GameLibraryTests;
 
@@ -82,6 +83,38 @@ public class LinksAndUpdatesTests
         if (launched)
             await Until(() => File.Exists(Path.Combine(Ironroot, "ran")));
         Assert.Equal(launched, File.Exists(Path.Combine(Ironroot, "ran")));
+    }
+
+    // The releases list: a fetch always finishes, and tells whether the latest release is the beta one.
+    [Fact]
+    public async Task The_releases_fetch_finishes_on_any_list_and_compares_the_latest_release_with_the_beta()
+    {
+        const string beta = """{"version":"1.0.0-b","identifier":"ULauncher","url":"beta.nupkg","file_size":1,"channel":"beta"}""";
+        const string stable = """{"version":"1.0.0","identifier":"ULauncher","url":"stable.nupkg","file_size":1,"channel":"stable"}""";
+        string releases = "[]";
+        using var server = new Loopback(_ => (200, Loopback.Text(releases)));
+        string? setting = Environment.GetEnvironmentVariable(RemoteServer.SettingName);
+        Environment.SetEnvironmentVariable(RemoteServer.SettingName, server.Url);
+        try
+        {
+            foreach (var (list, latestIsBeta) in new[] { ("[]", (bool?)null), ($"[{beta}]", true), ($"[{stable},{beta}]", false) })
+            {
+                releases = list;
+                var finished = new TaskCompletionSource();
+                EventHandler done = (_, _) => finished.TrySetResult();
+                Actions.FetchFinished += done;
+                Actions.CheckForUpdates(force: true);
+                await finished.Task.WaitAsync(TimeSpan.FromSeconds(10));
+                Actions.FetchFinished -= done;
+                Assert.False(Actions.NowFetchingReleases);
+                if (latestIsBeta != null)
+                    Assert.Equal(!latestIsBeta, Actions.IsLatestBetaVersion);
+            }
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable(RemoteServer.SettingName, setting);
+        }
     }
 
     [AvaloniaFact]

@@ -124,6 +124,20 @@ public sealed class SessionTests : IDisposable
     }
 
     [Fact]
+    public async Task A_truncated_session_file_starts_signed_out()
+    {
+        await new AuthService().SignInAsync("player@example.com", "secret123");
+        var sessionFile = Path.Combine(_dataDir, "localSessionCache.json");
+        File.WriteAllText(sessionFile, File.ReadAllText(sessionFile)[..20]);
+        File.Delete(Path.Combine(_dataDir, "tokencache.json"));
+
+        Restart();
+
+        Assert.Null(Globals.CurrentTokenCache);
+        Assert.DoesNotContain("POST /auth/v1/redeem", _service.Requests);
+    }
+
+    [Fact]
     public async Task A_session_ending_within_the_hour_is_signed_out_at_start()
     {
         await new AuthService().SignInAsync("player@example.com", "secret123");

@@ -6,7 +6,7 @@ using ULauncher.Services;
 
 namespace ULauncher.ViewModels
 {
-    public partial class SettingsViewModel : ViewModelBase
+    public partial class SettingsViewModel : ViewModelBase, IDisposable
     {
         private readonly UpdateService _updateService;
 
@@ -58,6 +58,9 @@ namespace ULauncher.ViewModels
         {
             UpdateAuthState();
         }
+
+        // The main window disposes the page it leaves; a new one is made at the next visit.
+        public void Dispose() => AuthService.Instance.AuthStateChanged -= OnAuthStateChanged;
 
         private void UpdateAuthState()
         {

@@ -51,5 +51,5 @@ public static partial class Actions
 
     public static event EventHandler FetchFinished = delegate { };
 
-    public static bool IsLatestBetaVersion => LatestRelease?.TargetFullRelease.Equals(LatestBetaRelease as Release?) != true;
+    public static bool IsLatestBetaVersion => (LatestRelease?.TargetFullRelease is ReleaseEntry latest && LatestBetaRelease.Equals(latest)) != true;
 }

@@ -51,80 +51,92 @@ public static partial class Actions
 
             async void OnSuccess(string response)
             {
-                Release[] releases = JsonSerializer.Deserialize<Release[]>(response) ?? [];
-
-                if (Globals.DEBUG)
+                try
                 {
-                    Release release = releases[0];
+                    Release[] releases = JsonSerializer.Deserialize<Release[]>(response) ?? [];
 
-                    ReleaseEntry asset = new(
-                        "sha123",
-                        release.FileSize,
-                        release.Url,
-                        release.DisplayString,
-                        release.Channel,
-                        "6.0.0",
-                        release.Version);
-
-                    LatestRelease = new UpdateInfo(asset, false, asset);
-                }
-                else
-                {
-                    VelopackAsset[] assets = [.. releases.Select(r =>
-                        new VelopackAsset { PackageId = r.Identifier, Version = SemanticVersion.Parse(r.Version), Size = r.FileSize, FileName = r.Url, Type = VelopackAssetType.Full })];
-
-                    // create the update info
-                    GithubSource _source = new(
-                        $"https://api.github.com/repos/{GIT_USER!}/{GIT_REPO!}",
-                        null,
-                        false);
-
-                    UpdateManager _manager = new(_source);
-                    LatestRelease = new UpdateInfo
-                    (
-                        assets[Array.FindLastIndex(releases, x => string.Equals(x.Channel, Globals.ReleaseChannel, StringComparison.OrdinalIgnoreCase))],
-                        false,
-                        _manager.CurrentVersion is not null
-                            ? new VelopackAsset
-                            {
-                                Version = _manager.CurrentVersion,
-                                Type = VelopackAssetType.Full,
-                            }
-                            : null
-                    );
-                }
-
-                // eventually retrieve version and branch info from storage - done after an update to persist version number
-                string version = LatestRelease.TargetFullRelease.Version.ToString();
-                string channel = Globals.ReleaseChannel;
-
-                if (!string.IsNullOrEmpty(await IOManager.TryReadTextAsync(VersionMetadataPath)))
-                {
-                    string response2 = await IOManager.TryReadTextAsync(VersionMetadataPath);
-                    AppVersion? av = JsonSerializer.Deserialize<AppVersion>(response2);
-
-                    if (av is not null)
+                    if (Globals.DEBUG)
                     {
-                        version = av.Version!;
-                        channel = av.Branch!;
+                        Release release = releases[0];
+
+                        ReleaseEntry asset = new(
+                            "sha123",
+                            release.FileSize,
+                            release.Url,
+                            release.DisplayString,
+                            release.Channel,
+                            "6.0.0",
+                            release.Version);
+
+                        LatestRelease = new UpdateInfo(asset, false, asset);
+                    }
+                    else
+                    {
+                        VelopackAsset[] assets = [.. releases.Select(r =>
+                            new VelopackAsset { PackageId = r.Identifier, Version = SemanticVersion.Parse(r.Version), Size = r.FileSize, FileName = r.Url, Type = VelopackAssetType.Full })];
+
+                        // create the update info
+                        GithubSource _source = new(
+                            $"https://api.github.com/repos/{GIT_USER!}/{GIT_REPO!}",
+                            null,
+                            false);
+
+                        UpdateManager _manager = new(_source);
+                        int channelIndex = Array.FindLastIndex(releases, x => string.Equals(x.Channel, Globals.ReleaseChannel, StringComparison.OrdinalIgnoreCase));
+                        if (channelIndex < 0)
+                            return; // no release on this channel: nothing to update to
+                        LatestRelease = new UpdateInfo
+                        (
+                            assets[channelIndex],
+                            false,
+                            _manager.CurrentVersion is not null
+                                ? new VelopackAsset
+                                {
+                                    Version = _manager.CurrentVersion,
+                                    Type = VelopackAssetType.Full,
+                                }
+                                : null
+                        );
+                    }
+
+                    // eventually retrieve version and branch info from storage - done after an update to persist version number
+                    string version = LatestRelease.TargetFullRelease.Version.ToString();
+                    string channel = Globals.ReleaseChannel;
+
+                    if (!string.IsNullOrEmpty(await IOManager.TryReadTextAsync(VersionMetadataPath)))
+                    {
+                        string response2 = await IOManager.TryReadTextAsync(VersionMetadataPath);
+                        AppVersion? av = JsonSerializer.Deserialize<AppVersion>(response2);
+
+                        if (av is not null)
+                        {
+                            version = av.Version!;
+                            channel = av.Branch!;
+                        }
+                    }
+
+                    // set latest beta version
+                    LatestBetaRelease = releases.LastOrDefault(x => x.Version.EndsWith("b"));
+
+                    int dashIndex = version.IndexOf('-');
+                    Semver v = new(dashIndex >= 0 ? version[..dashIndex] : version);
+                    if (LatestRelease?.IsNewerThan(v) == true)
+                    {
+                        IsUpToDate = false;
+                        HomePage.Instance?.UpdateButtonState();
+
+                        UpdateActions.DownloadUpdates();
                     }
                 }
-
-                // set latest beta version
-                LatestBetaRelease = releases.LastOrDefault(x => x.Version.EndsWith("b"));
-
-                int dashIndex = version.IndexOf('-');
-                Semver v = new(dashIndex >= 0 ? version[..dashIndex] : version);
-                if (LatestRelease?.IsNewerThan(v) == true)
+                catch (Exception ex)
                 {
-                    IsUpToDate = false;
-                    HomePage.Instance?.UpdateButtonState();
-
-                    UpdateActions.DownloadUpdates();
+                    Console.WriteLine($"Releases failed: {ex.Message}");
                 }
-
-                NowFetchingReleases = false;
-                FetchFinished.Invoke(null, EventArgs.Empty);
+                finally
+                {
+                    NowFetchingReleases = false;
+                    FetchFinished.Invoke(null, EventArgs.Empty);
+                }
             }
 
             _client.SendRequest(APIEndpoint.Releases, onSuccess: OnSuccess);
