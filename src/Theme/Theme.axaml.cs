@@ -160,6 +160,33 @@ public partial class App
                                             FontSize = 12,
                                             VerticalAlignment = VerticalAlignment.Center,
                                             HorizontalAlignment = HorizontalAlignment.Right
+                                        }.RegisterInNameScope(namescope),
+                                        // The drop-down: ComboBox opens PART_Popup and lists its items in PART_ItemsPresenter
+                                        new Popup
+                                        {
+                                            Name = "PART_Popup",
+                                            [!Popup.IsOpenProperty] =
+                                                new TemplateBinding(ComboBox.IsDropDownOpenProperty) { Mode = BindingMode.TwoWay },
+                                            [~Popup.MaxHeightProperty] =
+                                                new TemplateBinding(ComboBox.MaxDropDownHeightProperty),
+                                            IsLightDismissEnabled = true,
+                                            Child = new Border
+                                            {
+                                                [~Border.BackgroundProperty] =
+                                                    new DynamicResourceExtension("ComboBoxDropDownBackground"),
+                                                [~Border.BorderBrushProperty] =
+                                                    new DynamicResourceExtension("ComboBoxDropDownBorderBrush"),
+                                                BorderThickness = new Thickness(1),
+                                                Child = new ScrollViewer
+                                                {
+                                                    Content = new ItemsPresenter
+                                                    {
+                                                        Name = "PART_ItemsPresenter",
+                                                        [~ItemsPresenter.ItemsPanelProperty] =
+                                                            new TemplateBinding(ComboBox.ItemsPanelProperty),
+                                                    }.RegisterInNameScope(namescope)
+                                                }
+                                            }
                                         }.RegisterInNameScope(namescope)
                                     }
                                 }

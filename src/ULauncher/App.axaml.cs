@@ -210,7 +210,7 @@ public partial class App : Application
 
         theme.Add(new Style(x =>
             x.Nesting().Class(":horizontalcompact").Template()
-            .OfType<Avalonia.Controls.Shapes.Rectangle>().Name("SeparatorLine"))
+            .OfType<Border>().Name("SeparatorLine"))
         {
             Setters =
             {
@@ -221,7 +221,7 @@ public partial class App : Application
 
         theme.Add(new Style(x =>
             x.Nesting().Class(":vertical").Template()
-            .OfType<Avalonia.Controls.Shapes.Rectangle>().Name("SeparatorLine"))
+            .OfType<Border>().Name("SeparatorLine"))
         {
             Setters =
             {
@@ -229,7 +229,7 @@ public partial class App : Application
                 new Setter(Layoutable.WidthProperty, new DynamicResourceExtension("TopNavigationViewItemSeparatorWidth")),
                 new Setter(Layoutable.MarginProperty, new DynamicResourceExtension("TopNavigationViewItemSeparatorMargin")),
                 new Setter(Layoutable.VerticalAlignmentProperty, VerticalAlignment.Center),
-                new Setter(Avalonia.Controls.Shapes.Shape.FillProperty, new DynamicResourceExtension("TopNavigationViewItemSeparatorForeground"))
+                new Setter(Border.BackgroundProperty, new DynamicResourceExtension("TopNavigationViewItemSeparatorForeground"))
 
             }
         });

@@ -36,7 +36,7 @@ public partial class MainWindow : Window
         }
 
         var wheelDelta = scrollDelta * 24 * 2.28d;
-        scrollViewer.Offset = new Vector(scrollViewer.Offset.X + wheelDelta, scrollViewer.Offset.Y);
+        scrollViewer.Offset = new Vector(scrollViewer.Offset.X - wheelDelta, scrollViewer.Offset.Y);
         e.Handled = true;
     }
 
@@ -66,7 +66,7 @@ public partial class MainWindow : Window
         }
 
         if (e.Source is Visual sourceVisual
-            && leftNavScrollViewer.GetVisualAncestors().Contains(sourceVisual))
+            && sourceVisual.GetVisualAncestors().Contains(leftNavScrollViewer))
         {
             return;
         }

@@ -1,4 +1,6 @@
+using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
+using Avalonia.Threading;
 using Avalonia.VisualTree;
 using FluentAvalonia.UI.Controls;
 using ULauncher.ViewModels;
@@ -25,6 +27,20 @@ public class StartTests
         Assert.Equal(["Games", "Add Game", "Tweaks"], labels);
         Assert.NotNull(window.GetVisualDescendants().OfType<GamesView>().SingleOrDefault());
 
+        window.Close();
+    }
+
+    [AvaloniaFact]
+    public void The_apps_ComboBox_theme_opens_its_list_of_items()
+    {
+        var combo = new ComboBox { Theme = App.DefaultComboBox, ItemsSource = new[] { "Low", "High" } };
+        var window = new Window { Content = combo };
+        window.Show();
+
+        combo.IsDropDownOpen = true;
+        Dispatcher.UIThread.RunJobs();
+
+        Assert.Equal("High", Assert.IsType<ComboBoxItem>(combo.ContainerFromIndex(1)).Content);
         window.Close();
     }
 }
