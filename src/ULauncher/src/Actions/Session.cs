@@ -72,6 +72,9 @@ public static partial class Actions
                     }
                     else
                     {
+                        int channelIndex = Array.FindLastIndex(releases, x => string.Equals(x.Channel, Globals.ReleaseChannel, StringComparison.OrdinalIgnoreCase));
+                        if (channelIndex < 0)
+                            return; // no release on this channel: nothing to update to
                         VelopackAsset[] assets = [.. releases.Select(r =>
                             new VelopackAsset { PackageId = r.Identifier, Version = SemanticVersion.Parse(r.Version), Size = r.FileSize, FileName = r.Url, Type = VelopackAssetType.Full })];
 
@@ -82,9 +85,6 @@ public static partial class Actions
                             false);
 
                         UpdateManager _manager = new(_source);
-                        int channelIndex = Array.FindLastIndex(releases, x => string.Equals(x.Channel, Globals.ReleaseChannel, StringComparison.OrdinalIgnoreCase));
-                        if (channelIndex < 0)
-                            return; // no release on this channel: nothing to update to
                         LatestRelease = new UpdateInfo
                         (
                             assets[channelIndex],
