@@ -335,7 +335,6 @@ public partial class GameDetailViewModel : ViewModelBase
 
         try
         {
-
             using (var response = await HttpClient.GetAsync(ULoaderDownloadUrl, HttpCompletionOption.ResponseHeadersRead))
             {
                 response.EnsureSuccessStatusCode();
