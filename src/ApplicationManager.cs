@@ -7,7 +7,7 @@ using System.IO;
 using System.Text.Json;
 using System.Threading.Tasks;
 using ULauncher.Extensions;
-using ULauncher.Models.NAMES;
+using ULauncher.Models;
 
 namespace ULauncher
 {

@@ -9,7 +9,6 @@ using Material.Icons;
 using Avalonia.Media.Imaging;
 using System.Net.Http;
 using System.IO.Compression;
-using ULauncher.Models.NAMES;
 using ULauncher.Models;
 using FluentAvalonia.UI.Windowing;
 using Avalonia.Threading;

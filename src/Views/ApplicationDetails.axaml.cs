@@ -16,7 +16,6 @@ using System.IO.Compression;
 using System.Net.Http;
 using System.Text.Json;
 using ULauncher.Models;
-using ULauncher.Models.NAMES;
 
 namespace ULauncher.Views;
 

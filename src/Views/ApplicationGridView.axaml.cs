@@ -14,7 +14,6 @@ using System.Runtime.CompilerServices;
 using System.Text.Json;
 using System.Web;
 using ULauncher.Models;
-using ULauncher.Models.NAMES;
 
 namespace ULauncher.Views;
 

@@ -1,4 +1,4 @@
-namespace ULauncher.Models.NAMES;
+namespace ULauncher.Models;
 
 /// <summary>
 /// A game's entry in lastplayed.json.
