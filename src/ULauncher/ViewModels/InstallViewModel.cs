@@ -13,7 +13,7 @@ using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using System.IO;
 using System.Runtime.InteropServices;
-using Win32RegistryKey = Microsoft.Win32.Registry;
+using Microsoft.Win32;
 
 namespace ULauncher.ViewModels;
 
@@ -928,7 +928,7 @@ public partial class InstallViewModel : ViewModelBase
     {
         try
         {
-            using var key = Win32RegistryKey.CurrentUser.OpenSubKey(@"Software\Valve\Steam");
+            using var key = Registry.CurrentUser.OpenSubKey(@"Software\Valve\Steam");
             var path = key?.GetValue("SteamPath") as string;
             if (!string.IsNullOrEmpty(path) && Directory.Exists(path))
                 return path;
