@@ -396,7 +396,7 @@ public partial class InstallViewModel : ViewModelBase
                 FileLoggerService.LogInfo($"Processing: {manifestInfo.Name} (AppID: {manifestInfo.AppId}), {ueGamePaths.Count} UE path(s), {candidateMetadata.Count} metadata entries");
 
                 // Track which DLC AppIds we've already matched during this pass
-                var processedInstallDirs = new HashSet<string>();
+                var matchedDlcAppIds = new HashSet<string>();
 
                 foreach (var ueGamePath in ueGamePaths)
                 {
@@ -412,14 +412,14 @@ public partial class InstallViewModel : ViewModelBase
 
                         var bestDlcMatch = ResolveDlcForSubfolder(
                             subfolderName, manifestInfo, candidateMetadata,
-                            installDirIndex, metadataDict, processedInstallDirs);
+                            installDirIndex, metadataDict, matchedDlcAppIds);
 
                         if (bestDlcMatch != null)
                         {
                             matchedAppId = bestDlcMatch.AppId;
                             gameName = bestDlcMatch.Name ?? manifestInfo.Name;
                             headerImageUrl = bestDlcMatch.HeaderImageUrl;
-                            processedInstallDirs.Add(matchedAppId);
+                            matchedDlcAppIds.Add(matchedAppId);
                             FileLoggerService.LogInfo($"  → Matched to DLC: {gameName} (AppID: {matchedAppId})");
                         }
                         else
