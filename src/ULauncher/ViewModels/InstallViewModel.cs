@@ -629,12 +629,12 @@ public partial class InstallViewModel : ViewModelBase
             {
                 var hasUEDll = Directory.GetFiles(binariesWin64, "*.dll").Any(f => 
                 {
-                    var lower = Path.GetFileName(f);
-                    return lower.StartsWith("UE4", StringComparison.OrdinalIgnoreCase) || 
-                           lower.StartsWith("UE5", StringComparison.OrdinalIgnoreCase) || 
-                           lower.StartsWith("UnrealEditor", StringComparison.OrdinalIgnoreCase) ||
-                           lower.Contains("PhysX", StringComparison.OrdinalIgnoreCase) || 
-                           lower.Contains("ShaderCompileWorker", StringComparison.OrdinalIgnoreCase);
+                    var fileName = Path.GetFileName(f);
+                    return fileName.StartsWith("UE4", StringComparison.OrdinalIgnoreCase) || 
+                           fileName.StartsWith("UE5", StringComparison.OrdinalIgnoreCase) || 
+                           fileName.StartsWith("UnrealEditor", StringComparison.OrdinalIgnoreCase) ||
+                           fileName.Contains("PhysX", StringComparison.OrdinalIgnoreCase) || 
+                           fileName.Contains("ShaderCompileWorker", StringComparison.OrdinalIgnoreCase);
                 });
 
                 if (hasUEDll) return true;
