@@ -59,8 +59,7 @@ namespace ULauncher
                 }
 
                 stream.Position = 0; // read the saved PNG back from its start
-                var image = Image.FromStream(stream, false);
-                return image;
+                return Image.FromStream(stream, false);
             }
         }
 
