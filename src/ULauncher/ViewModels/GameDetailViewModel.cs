@@ -717,8 +717,7 @@ public partial class GameDetailViewModel : ViewModelBase
 
             if (totalBytes > 0)
             {
-                var currentProgress = progressStart + ((double)totalRead / totalBytes) * (progressEnd - progressStart);
-                UEditor2InstallProgress = currentProgress;
+                UEditor2InstallProgress = progressStart + ((double)totalRead / totalBytes) * (progressEnd - progressStart);
             }
         }
     }

@@ -64,8 +64,7 @@ public partial class GamesViewModel : ViewModelBase
             foreach (var game in managedGames)
             {
                 // Check if supported
-                var isSupported = await CheckGameSupportedAsync(game.AppId);
-                game.IsSupported = isSupported;
+                game.IsSupported = await CheckGameSupportedAsync(game.AppId);
                 Games.Add(game);
             }
 
