@@ -7,7 +7,7 @@ using System.IO;
 using System.Text.Json;
 using System.Threading.Tasks;
 using ULauncher.Extensions;
-using ULauncher.Models.NAMES;
+using ULauncher.Models;
 
 namespace ULauncher
 {
@@ -59,8 +59,7 @@ namespace ULauncher
                 }
 
                 stream.Position = 0; // read the saved PNG back from its start
-                var image = Image.FromStream(stream, false);
-                return image;
+                return Image.FromStream(stream, false);
             }
         }
 

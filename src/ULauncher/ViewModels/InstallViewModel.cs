@@ -13,7 +13,7 @@ using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using System.IO;
 using System.Runtime.InteropServices;
-using Win32RegistryKey = Microsoft.Win32.Registry;
+using Microsoft.Win32;
 
 namespace ULauncher.ViewModels;
 
@@ -396,7 +396,7 @@ public partial class InstallViewModel : ViewModelBase
                 FileLoggerService.LogInfo($"Processing: {manifestInfo.Name} (AppID: {manifestInfo.AppId}), {ueGamePaths.Count} UE path(s), {candidateMetadata.Count} metadata entries");
 
                 // Track which DLC AppIds we've already matched during this pass
-                var processedInstallDirs = new HashSet<string>();
+                var matchedDlcAppIds = new HashSet<string>();
 
                 foreach (var ueGamePath in ueGamePaths)
                 {
@@ -412,14 +412,14 @@ public partial class InstallViewModel : ViewModelBase
 
                         var bestDlcMatch = ResolveDlcForSubfolder(
                             subfolderName, manifestInfo, candidateMetadata,
-                            installDirIndex, metadataDict, processedInstallDirs);
+                            installDirIndex, metadataDict, matchedDlcAppIds);
 
                         if (bestDlcMatch != null)
                         {
                             matchedAppId = bestDlcMatch.AppId;
                             gameName = bestDlcMatch.Name ?? manifestInfo.Name;
                             headerImageUrl = bestDlcMatch.HeaderImageUrl;
-                            processedInstallDirs.Add(matchedAppId);
+                            matchedDlcAppIds.Add(matchedAppId);
                             FileLoggerService.LogInfo($"  → Matched to DLC: {gameName} (AppID: {matchedAppId})");
                         }
                         else
@@ -629,12 +629,12 @@ public partial class InstallViewModel : ViewModelBase
             {
                 var hasUEDll = Directory.GetFiles(binariesWin64, "*.dll").Any(f => 
                 {
-                    var lower = Path.GetFileName(f);
-                    return lower.StartsWith("UE4", StringComparison.OrdinalIgnoreCase) || 
-                           lower.StartsWith("UE5", StringComparison.OrdinalIgnoreCase) || 
-                           lower.StartsWith("UnrealEditor", StringComparison.OrdinalIgnoreCase) ||
-                           lower.Contains("PhysX", StringComparison.OrdinalIgnoreCase) || 
-                           lower.Contains("ShaderCompileWorker", StringComparison.OrdinalIgnoreCase);
+                    var fileName = Path.GetFileName(f);
+                    return fileName.StartsWith("UE4", StringComparison.OrdinalIgnoreCase) || 
+                           fileName.StartsWith("UE5", StringComparison.OrdinalIgnoreCase) || 
+                           fileName.StartsWith("UnrealEditor", StringComparison.OrdinalIgnoreCase) ||
+                           fileName.Contains("PhysX", StringComparison.OrdinalIgnoreCase) || 
+                           fileName.Contains("ShaderCompileWorker", StringComparison.OrdinalIgnoreCase);
                 });
 
                 if (hasUEDll) return true;
@@ -928,7 +928,7 @@ public partial class InstallViewModel : ViewModelBase
     {
         try
         {
-            using var key = Win32RegistryKey.CurrentUser.OpenSubKey(@"Software\Valve\Steam");
+            using var key = Registry.CurrentUser.OpenSubKey(@"Software\Valve\Steam");
             var path = key?.GetValue("SteamPath") as string;
             if (!string.IsNullOrEmpty(path) && Directory.Exists(path))
                 return path;
