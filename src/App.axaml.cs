@@ -69,7 +69,7 @@ public partial class App : Application
 
         if (!isAdmin)
         {
-            FluentAvalonia.UI.Controls.UnauthorizedWindow unauthorizedWindow = new();
+            ULauncher.Windows.UnauthorizedWindow unauthorizedWindow = new();
             switch (ApplicationLifetime)
             {
                 case IClassicDesktopStyleApplicationLifetime classicLifetime:
@@ -105,7 +105,7 @@ public partial class App : Application
 
         if (isHomeDir)
         {
-            FluentAvalonia.UI.Controls.WrongDirectoryWindow wrongDirectoryWindow = new();
+            ULauncher.Windows.WrongDirectoryWindow wrongDirectoryWindow = new();
             switch (ApplicationLifetime)
             {
                 case IClassicDesktopStyleApplicationLifetime classicLifetime:

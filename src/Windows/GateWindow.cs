@@ -3,7 +3,7 @@ using Avalonia.Controls;
 using Avalonia.Layout;
 using Avalonia.Markup.Xaml.MarkupExtensions;
 
-namespace FluentAvalonia.UI.Controls;
+namespace ULauncher.Windows;
 
 /// <summary>
 ///     A window shown instead of the launcher when a start-up gate fails; it only says why.

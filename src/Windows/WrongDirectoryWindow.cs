@@ -1,4 +1,4 @@
-namespace FluentAvalonia.UI.Controls;
+namespace ULauncher.Windows;
 
 /// <summary>
 ///     Shown instead of the launcher when it was started from the user's home folder.
