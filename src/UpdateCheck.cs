@@ -28,9 +28,9 @@ public static partial class Actions
         get
         {
             string appData = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
-            if (!Directory.Exists(Path.Join(appData, APP_NAME!)))
-                Directory.CreateDirectory(Path.Join(appData, APP_NAME!));
-            return Path.Join(appData, APP_NAME!, "version");
+            if (!Directory.Exists(Path.Join(appData, APP_NAME)))
+                Directory.CreateDirectory(Path.Join(appData, APP_NAME));
+            return Path.Join(appData, APP_NAME, "version");
         }
     }
 
@@ -80,7 +80,7 @@ public static partial class Actions
 
                         // create the update info
                         GithubSource _source = new(
-                            $"https://api.github.com/repos/{GIT_USER!}/{GIT_REPO!}",
+                            $"https://api.github.com/repos/{GIT_USER}/{GIT_REPO}",
                             null,
                             false);
 
@@ -105,8 +105,8 @@ public static partial class Actions
 
                     if (!string.IsNullOrEmpty(await IOManager.TryReadTextAsync(VersionMetadataPath)))
                     {
-                        string response2 = await IOManager.TryReadTextAsync(VersionMetadataPath);
-                        AppVersion? av = JsonSerializer.Deserialize<AppVersion>(response2);
+                        string versionJson = await IOManager.TryReadTextAsync(VersionMetadataPath);
+                        AppVersion? av = JsonSerializer.Deserialize<AppVersion>(versionJson);
 
                         if (av is not null)
                         {
