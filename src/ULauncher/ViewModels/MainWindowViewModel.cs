@@ -270,8 +270,7 @@ public partial class MainWindowViewModel : ViewModelBase
     private void OnNavigateToGames(object sender, EventArgs e)
     {
         // Find the Games menu item and select it
-        var gamesItem = Items[0]; // Games is the first item
-        SelectedItem = gamesItem;
+        SelectedItem = Items[0]; // Games is the first item
     }
 
     private void OnNavigateBackToGames(object sender, EventArgs e)
@@ -317,10 +316,9 @@ public partial class MainWindowViewModel : ViewModelBase
     {
         if (value is ListItemTemplate item)
         {
-            var viewModel = CreateViewModel(item.ModelType);
-            CurrentPage = viewModel;
+            CurrentPage = CreateViewModel(item.ModelType);
         }
-        else if (value is NavigationViewItem navItem)
+        else if (value is NavigationViewItem)
         {
             // Check if this is the Settings item (footer menu item)
             // We can identify it by being a NavigationViewItem (from footer) rather than ListItemTemplate
