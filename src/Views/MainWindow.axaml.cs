@@ -1,79 +1,52 @@
-using System;
-using System.Linq;
-using System.Threading.Tasks;
-using Avalonia.Threading;
-using Avalonia;
 using Avalonia.Controls;
-using Avalonia.Controls.ApplicationLifetimes;
+using Avalonia.Interactivity;
 using Avalonia.Input;
-using Avalonia.Interactivity;
-using Avalonia.VisualTree;
-using System;
-using System.Linq;
 using Avalonia;
-using Avalonia.Controls;
-using Avalonia.Interactivity;
-using Avalonia.Markup.Xaml;
-using ULauncher.ViewModels.Pages;
-using ULauncher.Views.Pages;
 using ULauncher.ViewModels;
-
 namespace ULauncher.Views;
 
 public partial class MainWindow : Window
 {
-    private void OnHorizontalScrollWheelChanged(object? sender, PointerWheelEventArgs e)
+    public MainWindow()
     {
-        if (sender is not ScrollViewer scrollViewer || scrollViewer.HorizontalScrollBarVisibility == Avalonia.Controls.Primitives.ScrollBarVisibility.Disabled)
-        {
-            return;
-        }
-
-        var scrollDelta = e.Delta.Y;
-        if (Math.Abs(scrollDelta) < 0.01)
-        {
-            return;
-        }
-
-        var wheelDelta = scrollDelta * 24 * 2.28d;
-        scrollViewer.Offset = new Vector(scrollViewer.Offset.X - wheelDelta, scrollViewer.Offset.Y);
-        e.Handled = true;
+        InitializeComponent();
+        Closing += OnWindowClosing;
+        AddHandler(PointerWheelChangedEvent, OnWindowPointerWheelChanged, RoutingStrategies.Tunnel, handledEventsToo: true);
     }
 
-    private void OnToggleMaximizeRestore(object? sender, RoutedEventArgs e)
+    private void OnWindowClosing(object? sender, WindowClosingEventArgs e)
     {
-        WindowState = WindowState == WindowState.Maximized
-            ? WindowState.Normal
-            : WindowState.Maximized;
+        var vm = DataContext as MainWindowViewModel;
+        if (vm?.IsUpdateRequired == true && vm.IsDownloadingUpdate)
+        {
+            e.Cancel = true;
+        }
     }
 
-    private void OnWindowPointerWheelChanged(object? sender, PointerWheelEventArgs e)
+    protected override void OnLoaded(RoutedEventArgs e)
     {
-        if (sender is not MainWindow window)
+        base.OnLoaded(e);
+        var titleBar = this.FindControl<Grid>("TitleBar");
+        if (titleBar != null)
         {
-            return;
+            titleBar.PointerPressed += OnTitleBarPointerPressed;
         }
+    }
 
-        if (Math.Abs(e.Delta.Y) < 0.01)
+    private void OnTitleBarPointerPressed(object? sender, PointerPressedEventArgs e)
+    {
+        if (e.GetCurrentPoint(this).Properties.IsLeftButtonPressed)
         {
-            return;
+            if (e.ClickCount == 2)
+            {
+                WindowState = WindowState == WindowState.Maximized
+                    ? WindowState.Normal
+                    : WindowState.Maximized;
+            }
+            else
+            {
+                BeginMoveDrag(e);
+            }
         }
-
-        var leftNavScrollViewer = window.FindControl<ScrollViewer>("LeftNavScrollViewer");
-        if (leftNavScrollViewer is null)
-        {
-            return;
-        }
-
-        if (e.Source is Visual sourceVisual
-            && sourceVisual.GetVisualAncestors().Contains(leftNavScrollViewer))
-        {
-            return;
-        }
-
-        const double wheelDeltaPerNotch = 24d * 2.28d;
-        var nextOffsetY = Math.Max(0d, leftNavScrollViewer.Offset.Y - (e.Delta.Y * wheelDeltaPerNotch));
-        leftNavScrollViewer.Offset = new Vector(leftNavScrollViewer.Offset.X, nextOffsetY);
-        e.Handled = true;
     }
 }
