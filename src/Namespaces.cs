@@ -1,3 +1,3 @@
-// Namespaces that files import (ULauncher/App.5, ULauncher/UI/Controls/ButtonTheme) but that hold no types yet.
+// Namespaces that files import (ULauncher/App.SettingsExpanderItemTemplate, ULauncher/UI/Controls/ButtonTheme) but that hold no types yet.
 namespace ULauncher.Theme { }
 namespace ULauncher.Internal { }
