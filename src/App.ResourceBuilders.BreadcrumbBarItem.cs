@@ -14,9 +14,9 @@ namespace ULauncher;
 
 public partial class App : Application
 {
-    private partial class XamlClosure_1
+    private partial class ResourceBuilders
     {
-        public static object Build_126(IServiceProvider serviceProvider)
+        public static object BuildBreadcrumbBarItemTemplate(IServiceProvider serviceProvider)
         {
             var nameScope = serviceProvider.GetService(typeof(INameScope)) as INameScope;
 
@@ -37,7 +37,7 @@ public partial class App : Application
 
             if (partLayoutRoot.Resources is ResourceDictionary resources)
             {
-                resources.AddDeferred("PART_EllipsisFlyout", Build_127);
+                resources.AddDeferred("PART_EllipsisFlyout", BuildEllipsisFlyout);
             }
 
             // Ellipsis button

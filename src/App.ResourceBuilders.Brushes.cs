@@ -22,7 +22,7 @@ namespace ULauncher {
     using global::Avalonia.Animation;
     
     public partial class App : global::Avalonia.Application {
-        private partial class XamlClosure_1 {
+        private partial class ResourceBuilders {
             private static object Solid(uint color) {
                 var rv = new Avalonia.Media.SolidColorBrush();
                 rv.Color = global::Avalonia.Media.Color.FromUInt32(color);

@@ -20,14 +20,14 @@ namespace ULauncher
 {
     partial class App
     {
-        private partial class XamlClosure_1
+        private partial class ResourceBuilders
         {
             /// <summary>
             /// The dialog title's template: the content presenter of a content control.
             /// </summary>
-            public static object Build_7(IServiceProvider serviceProvider) => CreateContentPresenterPanel((INameScope)serviceProvider.GetService(typeof(INameScope))!);
+            public static object BuildContentDialogTitleTemplate(IServiceProvider serviceProvider) => CreateContentPresenterPanel((INameScope)serviceProvider.GetService(typeof(INameScope))!);
 
-            public static object Build_6(IServiceProvider serviceProvider)
+            public static object BuildContentDialogTemplate(IServiceProvider serviceProvider)
             {
                 var nameScope = serviceProvider.GetService(typeof(INameScope)) as INameScope;
                 var baseUri = (serviceProvider.GetService(typeof(IUriContext)) as IUriContext)?.BaseUri;
@@ -103,7 +103,7 @@ namespace ULauncher
                 title.SetValue(Layoutable.VerticalAlignmentProperty, VerticalAlignment.Top, BindingPriority.Template);
                 title.SetValue(TemplatedControl.TemplateProperty, new ControlTemplate
                 {
-                    Content = XamlIlRuntimeHelpers.DeferredTransformationFactoryV2<Control>(Build_7, serviceProvider)
+                    Content = XamlIlRuntimeHelpers.DeferredTransformationFactoryV2<Control>(BuildContentDialogTitleTemplate, serviceProvider)
                 }, BindingPriority.Template);
 
                 var content = new ContentPresenter { Name = "Content" };

@@ -16,9 +16,9 @@ namespace ULauncher
 {
     public partial class App : Application
     {
-        private partial class XamlClosure_1
+        private partial class ResourceBuilders
         {
-            public static unsafe object Build_127(IServiceProvider serviceProvider)
+            public static unsafe object BuildEllipsisFlyout(IServiceProvider serviceProvider)
             {
                 var flyout = new Flyout();
 
@@ -33,14 +33,14 @@ namespace ULauncher
                 presenterTheme.Setters.Add(new Setter(TemplatedControl.TemplateProperty, new ControlTemplate
                 {
                     Content = XamlIlRuntimeHelpers.DeferredTransformationFactoryV3<Control>(
-                        (nint)(delegate*<IServiceProvider, object>)&Build_128, serviceProvider)
+                        (nint)(delegate*<IServiceProvider, object>)&BuildEllipsisFlyoutPresenterTemplate, serviceProvider)
                 }));
 
                 flyout.SetValue(Flyout.FlyoutPresenterThemeProperty, presenterTheme, BindingPriority.Template);
                 return flyout;
             }
 
-            public static object Build_128(IServiceProvider serviceProvider)
+            public static object BuildEllipsisFlyoutPresenterTemplate(IServiceProvider serviceProvider)
             {
                 var nameScope = serviceProvider.GetService(typeof(INameScope)) as INameScope;
 
@@ -69,16 +69,16 @@ namespace ULauncher
                 return border;
             }
 
-            public static unsafe object Build_129(IServiceProvider serviceProvider)
+            public static unsafe object BuildEllipsisDropDownItemControlTemplate(IServiceProvider serviceProvider)
             {
                 var template = new ControlTemplate();
                 template.TargetType = typeof(BreadcrumbBarItem);
                 template.Content = XamlIlRuntimeHelpers.DeferredTransformationFactoryV3<Control>(
-                    (nint)(delegate*<IServiceProvider, object>)&Build_130, serviceProvider);
+                    (nint)(delegate*<IServiceProvider, object>)&BuildEllipsisDropDownItemTemplate, serviceProvider);
                 return template;
             }
 
-            public static object Build_130(IServiceProvider serviceProvider)
+            public static object BuildEllipsisDropDownItemTemplate(IServiceProvider serviceProvider)
             {
                 var nameScope = serviceProvider.GetService(typeof(INameScope)) as INameScope;
 

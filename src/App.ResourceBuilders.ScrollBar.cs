@@ -16,9 +16,9 @@ namespace ULauncher
 {
     public partial class App
     {
-        private partial class XamlClosure_1
+        private partial class ResourceBuilders
         {
-            public static object Build_166(IServiceProvider c)
+            public static object BuildVerticalScrollBarTemplate(IServiceProvider c)
             {
                 var nameScope = c?.GetService(typeof(INameScope)) as INameScope;
 

@@ -19,9 +19,9 @@ namespace ULauncher {
     /// App
     /// </summary>
     public partial class App : Application {
-        private partial class XamlClosure_1
+        private partial class ResourceBuilders
         {
-            public static object Build_202(IServiceProvider prov)
+            public static object BuildToolTipTemplate(IServiceProvider prov)
             {
                 var nameScope = prov?.GetService(typeof(INameScope)) as INameScope;
                 var layoutRoot = new Border();
@@ -49,7 +49,7 @@ namespace ULauncher {
                 layoutRoot.EndInit();
                 return layoutRoot;
             }
-            public static object Build_203(IServiceProvider prov)
+            public static object BuildGradientBrush(IServiceProvider prov)
             {
                 var brush = new LinearGradientBrush {
                     StartPoint = new RelativePoint(0.0, 0.0, RelativeUnit.Relative),
@@ -65,14 +65,14 @@ namespace ULauncher {
                 });
                 return brush;
             }
-            public static object Build_204(IServiceProvider prov)
+            public static object BuildTreeViewItemLeftMarginConverter(IServiceProvider prov)
             {
                 var converter = new MarginMultiplierConverter();
                 converter.Indent = (double)new StaticResourceExtension("TreeViewItemIndent").ProvideValue(prov);
                 converter.Left = true;
                 return converter;
             }
-            public static object Build_205(IServiceProvider prov)
+            public static object BuildTreeViewTheme(IServiceProvider prov)
             {
                 var theme = new ControlTheme {
                     TargetType = typeof(TreeView),
@@ -108,12 +108,12 @@ namespace ULauncher {
                 theme.Add(new Setter {
                     Property = TemplatedControl.TemplateProperty,
                     Value = new ControlTemplate {
-                        Content = XamlIlRuntimeHelpers.DeferredTransformationFactoryV2<Control>(Build_206, prov),
+                        Content = XamlIlRuntimeHelpers.DeferredTransformationFactoryV2<Control>(BuildTreeViewTemplate, prov),
                     },
                 });
                 return theme;
             }
-            public static object Build_206(IServiceProvider prov)
+            public static object BuildTreeViewTemplate(IServiceProvider prov)
             {
                 var nameScope = prov?.GetService(typeof(INameScope)) as INameScope;
                 var border = new Border();
@@ -143,7 +143,7 @@ namespace ULauncher {
                 border.EndInit();
                 return border;
             }
-            public static object Build_207(IServiceProvider prov)
+            public static object BuildTreeViewChevronButtonTheme(IServiceProvider prov)
             {
                 var theme = new ControlTheme();
                 theme.TargetType = typeof(ToggleButton);
@@ -166,7 +166,7 @@ namespace ULauncher {
                 theme.Add(new Setter {
                     Property = TemplatedControl.TemplateProperty,
                     Value = new ControlTemplate {
-                        Content = XamlIlRuntimeHelpers.DeferredTransformationFactoryV2<Control>(Build_208, prov),
+                        Content = XamlIlRuntimeHelpers.DeferredTransformationFactoryV2<Control>(BuildTreeViewChevronButtonTemplate, prov),
                     },
                 });
                 theme.Add(new Style {
@@ -180,7 +180,7 @@ namespace ULauncher {
                 });
                 return theme;
             }
-            public static object Build_208(IServiceProvider prov)
+            public static object BuildTreeViewChevronButtonTemplate(IServiceProvider prov)
             {
                 var border = new Border();
                 border.BeginInit();

@@ -116,12 +116,12 @@ namespace ULauncher
             return theme;
         }
 
-        // The tooltip's layout root and content presenter, built by XamlClosure_1.Build_202 in the given name scope
+        // The tooltip's layout root and content presenter, built by ResourceBuilders.BuildToolTipTemplate in the given name scope
         private static Control CreateToolTipContent(INameScope nameScope)
         {
             var services = new System.ComponentModel.Design.ServiceContainer();
             services.AddService(typeof(INameScope), nameScope);
-            return (Control)XamlClosure_1.Build_202(services);
+            return (Control)ResourceBuilders.BuildToolTipTemplate(services);
         }
     }
 }

@@ -23,9 +23,9 @@ namespace ULauncher
             else es(global::Avalonia.Markup.Xaml.XamlIl.Runtime.XamlIlRuntimeHelpers.CreateRootServiceProviderV3(null), c);
         }
 
-        private partial class XamlClosure_1
+        private partial class ResourceBuilders
         {
-            public static object Build_1(global::System.IServiceProvider c)
+            public static object BuildBreadcrumbBarTheme(global::System.IServiceProvider c)
             {
                 var __root = new ControlTheme()
                 {
@@ -40,14 +40,14 @@ namespace ULauncher
                         new Setter()
                         {
                             Property = TemplatedControl.TemplateProperty,
-                            Value = new FuncControlTemplate((parent, scope) => Build_2(scope))
+                            Value = new FuncControlTemplate((parent, scope) => BuildBreadcrumbBarTemplate(scope))
                         }
                     }
                 };
                 return __root;
             }
 
-            public static Control Build_2(INameScope scope)
+            public static Control BuildBreadcrumbBarTemplate(INameScope scope)
             {
                 var __root = new global::Avalonia.Controls.Border();
                 __root.SetValue(Decorator.PaddingProperty, new Thickness(10, 0, 10, 0), BindingPriority.Template);

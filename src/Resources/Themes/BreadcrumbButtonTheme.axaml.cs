@@ -20,13 +20,13 @@ partial class App
     /// Local class for App.axaml
     /// </summary>
     [EditorBrowsable(EditorBrowsableState.Never)]
-    private partial class XamlClosure_1
+    private partial class ResourceBuilders
     {
         /// <summary>
         /// What the markup extensions of a theme built in code ask of their XAML context: the parents being built
         /// (innermost first, the App last) and the property being set.
         /// </summary>
-        private sealed class XamlIlContext(IServiceProvider services) : IServiceProvider, IAvaloniaXamlIlParentStackProvider, IProvideValueTarget, IRootObjectProvider
+        private sealed class MarkupExtensionContext(IServiceProvider services) : IServiceProvider, IAvaloniaXamlIlParentStackProvider, IProvideValueTarget, IRootObjectProvider
         {
             private readonly Stack<object> _parents = new();
             public object? ProvideTargetProperty { get; set; }
@@ -40,19 +40,19 @@ partial class App
             public object? GetService(Type serviceType) => serviceType.IsInstanceOfType(this) ? this : services.GetService(serviceType);
         }
 
-        private static XamlIlContext CreateContext(IServiceProvider sp) => new(sp);
+        private static MarkupExtensionContext CreateContext(IServiceProvider sp) => new(sp);
 
         /// <summary>
         /// The breadcrumb button's template: the content presenter its styles target.
         /// </summary>
-        public static object Build_124(IServiceProvider sp) => CreateContentPresenterPanel((INameScope)sp.GetService(typeof(INameScope))!);
+        public static object BuildBreadcrumbButtonTemplate(IServiceProvider sp) => CreateContentPresenterPanel((INameScope)sp.GetService(typeof(INameScope))!);
 
         /// <summary>
         /// Local method for #/Resources/Themes/BreadcrumbButtonTheme.axaml
         /// </summary>
-        public static unsafe object Build_123(global::System.IServiceProvider sp)
+        public static unsafe object BuildBreadcrumbButtonTheme(global::System.IServiceProvider sp)
         {
-            XamlIlContext context = CreateContext(sp);
+            MarkupExtensionContext context = CreateContext(sp);
 
             void AddResourceSetter(StyleBase owner, AvaloniaProperty property, string resourceKey)
             {
@@ -116,7 +116,7 @@ partial class App
                 Property = TemplatedControl.TemplateProperty,
                 Value = new global::Avalonia.Markup.Xaml.Templates.ControlTemplate
                 {
-                    Content = XamlIlRuntimeHelpers.DeferredTransformationFactoryV3<Control>((nint)(delegate*<global::System.IServiceProvider, object>)(&Build_124), context)
+                    Content = XamlIlRuntimeHelpers.DeferredTransformationFactoryV3<Control>((nint)(delegate*<global::System.IServiceProvider, object>)(&BuildBreadcrumbButtonTemplate), context)
                 }
             });
 
