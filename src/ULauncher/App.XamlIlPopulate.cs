@@ -13,21 +13,21 @@ namespace ULauncher
     public partial class App : global::Avalonia.Application
     {
         // XamlIl's populate override (unset) and populate: the loader's own load of App.axaml.
-        static Action<App>? er;
-        static Action<IServiceProvider, App> es = (sp, app) => global::Avalonia.Markup.Xaml.AvaloniaXamlLoader.Load(sp, app);
+        static Action<App>? _populateOverride;
+        static Action<IServiceProvider, App> _populate = (sp, app) => global::Avalonia.Markup.Xaml.AvaloniaXamlLoader.Load(sp, app);
 
-        static void et(App c)
+        static void Populate(App app)
         {
-            if(er != null)
-                er(c);
-            else es(global::Avalonia.Markup.Xaml.XamlIl.Runtime.XamlIlRuntimeHelpers.CreateRootServiceProviderV3(null), c);
+            if(_populateOverride != null)
+                _populateOverride(app);
+            else _populate(global::Avalonia.Markup.Xaml.XamlIl.Runtime.XamlIlRuntimeHelpers.CreateRootServiceProviderV3(null), app);
         }
 
         private partial class ResourceBuilders
         {
             public static object BuildBreadcrumbBarTheme(global::System.IServiceProvider c)
             {
-                var __root = new ControlTheme()
+                return new ControlTheme()
                 {
                     TargetType = typeof(BreadcrumbBar),
                     Setters =
@@ -44,24 +44,23 @@ namespace ULauncher
                         }
                     }
                 };
-                return __root;
             }
 
             public static Control BuildBreadcrumbBarTemplate(INameScope scope)
             {
-                var __root = new global::Avalonia.Controls.Border();
-                __root.SetValue(Decorator.PaddingProperty, new Thickness(10, 0, 10, 0), BindingPriority.Template);
-                __root.Bind(Border.BorderBrushProperty, new DynamicResourceExtension("SubPanelBorderBrush"));
-                __root.SetValue(Border.BorderThicknessProperty, new Thickness(1, 1, 1, 1), BindingPriority.Template);
-                __root.Bind(Border.BackgroundProperty, new DynamicResourceExtension("TextControlBackground"));
-                __root.SetValue(Border.CornerRadiusProperty, new CornerRadius(5, 5, 5, 5), BindingPriority.Template);
+                var root = new global::Avalonia.Controls.Border();
+                root.SetValue(Decorator.PaddingProperty, new Thickness(10, 0, 10, 0), BindingPriority.Template);
+                root.Bind(Border.BorderBrushProperty, new DynamicResourceExtension("SubPanelBorderBrush"));
+                root.SetValue(Border.BorderThicknessProperty, new Thickness(1, 1, 1, 1), BindingPriority.Template);
+                root.Bind(Border.BackgroundProperty, new DynamicResourceExtension("TextControlBackground"));
+                root.SetValue(Border.CornerRadiusProperty, new CornerRadius(5, 5, 5, 5), BindingPriority.Template);
 
-                var f = new global::FluentAvalonia.UI.Controls.FAItemsRepeater();
-                __root.Child = f;
-                f.Name = "PART_ItemsRepeater";
-                scope.Register("PART_ItemsRepeater", f);
+                var itemsRepeater = new global::FluentAvalonia.UI.Controls.FAItemsRepeater();
+                root.Child = itemsRepeater;
+                itemsRepeater.Name = "PART_ItemsRepeater";
+                scope.Register("PART_ItemsRepeater", itemsRepeater);
 
-                return __root;
+                return root;
             }
         }
     }
