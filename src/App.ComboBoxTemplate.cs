@@ -97,7 +97,7 @@ namespace ULauncher
                 scope.Register("DropDownOverlay", dropDownOverlay);
                 SetTemplateValue(dropDownOverlay, Grid.RowProperty, 1);
                 SetTemplateValue(dropDownOverlay, Grid.ColumnProperty, 1);
-                SetTemplateValue<IBrush?>(dropDownOverlay, Border.BackgroundProperty, new ImmutableSolidColorBrush(0x00FFFFFFu));
+                SetTemplateValue<IBrush?>(dropDownOverlay, Border.BackgroundProperty, new ImmutableSolidColorBrush(Colors.Transparent));
                 SetTemplateValue(dropDownOverlay, Layoutable.MarginProperty, new Thickness(-4, 4, 4, 4));
                 SetTemplateValue(dropDownOverlay, Layoutable.WidthProperty, 30d);
                 SetTemplateValue(dropDownOverlay, Visual.IsVisibleProperty, false);

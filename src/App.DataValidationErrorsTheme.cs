@@ -62,7 +62,7 @@ public partial class App : Application
                 Value = new FuncDataTemplate(_ => true, (_, scope) => new Panel
                 {
                     Name = "PART_InlineErrorTemplatePanel",
-                    Background = new SolidColorBrush(0xffffff),
+                    Background = new SolidColorBrush(Colors.Transparent),
                     Styles =
                     {
                         new Style(x => x.OfType<Panel>().Name("PART_InlineErrorTemplatePanel"))

@@ -51,7 +51,7 @@ public partial class App : Application
         resources.Add("CornerRadius", new Thickness(4));
         resources.Add("ToolTipContentMaxWidth", 5000d);
         resources.Add("ControlCornerRadius", new CornerRadius(8));
-        resources.Add("InfoBarDropShadowBackground", Color.FromUInt32(0xFF000000));
+        resources.Add("InfoBarDropShadowBackground", Colors.Black);
         resources.Add("FrameBorderThickness", new Thickness(1, 1, 0, 0));
         resources.Add("NavigationViewItemOnLeftIconBoxHeight", 20d);
 
@@ -190,7 +190,7 @@ public partial class App : Application
             Setters =
             {
                 new Setter(TextBox.SelectionBrushProperty, new ImmutableSolidColorBrush(0xFF2C5ED4)),
-                new Setter(TextBox.SelectionForegroundBrushProperty, new ImmutableSolidColorBrush(0xFFFFFFFF)),
+                new Setter(TextBox.SelectionForegroundBrushProperty, new ImmutableSolidColorBrush(Colors.White)),
                 new Setter(TemplatedControl.CornerRadiusProperty, new CornerRadius(10))
             }
         });
@@ -200,7 +200,7 @@ public partial class App : Application
             Setters =
             {
                 new Setter(Border.BackgroundProperty, new DynamicResourceExtension("SolidBackgroundFillColorBaseBrush")),
-                new Setter(Border.BorderBrushProperty, new ImmutableSolidColorBrush(0x00FFFFFF)),
+                new Setter(Border.BorderBrushProperty, new ImmutableSolidColorBrush(Colors.Transparent)),
                 new Setter(Border.BorderThicknessProperty, new Thickness(0)),
                 new Setter(Border.CornerRadiusProperty, new CornerRadius(0))
             }
@@ -210,8 +210,8 @@ public partial class App : Application
         {
             Setters =
             {
-                new Setter(Border.BackgroundProperty, new ImmutableSolidColorBrush(0x00FFFFFF)),
-                new Setter(Border.BorderBrushProperty, new ImmutableSolidColorBrush(0x00FFFFFF)),
+                new Setter(Border.BackgroundProperty, new ImmutableSolidColorBrush(Colors.Transparent)),
+                new Setter(Border.BorderBrushProperty, new ImmutableSolidColorBrush(Colors.Transparent)),
                 new Setter(Border.BorderThicknessProperty, new Thickness(0)),
                 new Setter(Border.CornerRadiusProperty, new CornerRadius(0))
             }
@@ -222,7 +222,7 @@ public partial class App : Application
             Setters =
             {
                 new Setter(Border.BackgroundProperty, new ImmutableSolidColorBrush(0xFF121214)),
-                new Setter(Border.BorderBrushProperty, new ImmutableSolidColorBrush(0x00FFFFFF)),
+                new Setter(Border.BorderBrushProperty, new ImmutableSolidColorBrush(Colors.Transparent)),
                 new Setter(Border.BorderThicknessProperty, new Thickness(0)),
                 new Setter(Border.CornerRadiusProperty, new CornerRadius(0))
             }
@@ -259,7 +259,7 @@ public partial class App : Application
         {
             Setters =
             {
-                new Setter(Panel.BackgroundProperty, new ImmutableSolidColorBrush(0x00FFFFFF))
+                new Setter(Panel.BackgroundProperty, new ImmutableSolidColorBrush(Colors.Transparent))
             }
         });
 
@@ -275,7 +275,7 @@ public partial class App : Application
         {
             Setters =
             {
-                new Setter(Panel.BackgroundProperty, new ImmutableSolidColorBrush(0x00FFFFFF))
+                new Setter(Panel.BackgroundProperty, new ImmutableSolidColorBrush(Colors.Transparent))
             }
         });
 

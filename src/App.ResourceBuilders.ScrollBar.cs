@@ -95,7 +95,7 @@ namespace ULauncher
                 track.Thumb = thumb;
                 ApplyTheme(thumb, "ScrollBarThumb", c);
                 thumb.SetValue(Visual.OpacityProperty, 1d, BindingPriority.Template);
-                thumb.SetValue(TemplatedControl.BackgroundProperty, (IBrush)new ImmutableSolidColorBrush(uint.MaxValue), BindingPriority.Template);
+                thumb.SetValue(TemplatedControl.BackgroundProperty, (IBrush)new ImmutableSolidColorBrush(Colors.White), BindingPriority.Template);
                 BindResource(thumb, TemplatedControl.BorderBrushProperty, "ScrollBarThumbBorderBrush", c);
                 thumb.SetValue(Layoutable.WidthProperty, (double)new StaticResourceExtension("ScrollBarVerticalThumbMinWidth").ProvideValue(c), BindingPriority.Template);
                 thumb.SetValue(Layoutable.MinHeightProperty, (double)new StaticResourceExtension("ScrollBarVerticalThumbMinHeight").ProvideValue(c), BindingPriority.Template);

@@ -79,11 +79,11 @@ namespace ULauncher {
                 };
                 theme.Add(new Setter {
                     Property = TemplatedControl.BackgroundProperty,
-                    Value = new ImmutableSolidColorBrush(0x00FFFFFFu),
+                    Value = new ImmutableSolidColorBrush(Colors.Transparent),
                 });
                 theme.Add(new Setter {
                     Property = TemplatedControl.BorderBrushProperty,
-                    Value = new ImmutableSolidColorBrush(0x00FFFFFFu),
+                    Value = new ImmutableSolidColorBrush(Colors.Transparent),
                 });
                 theme.Add(new Setter {
                     Property = TemplatedControl.BorderThicknessProperty,
@@ -184,7 +184,7 @@ namespace ULauncher {
             {
                 var border = new Border();
                 border.BeginInit();
-                border.SetValue(Border.BackgroundProperty, new ImmutableSolidColorBrush(0x00FFFFFFu), BindingPriority.Template);
+                border.SetValue(Border.BackgroundProperty, new ImmutableSolidColorBrush(Colors.Transparent), BindingPriority.Template);
                 border.Bind(Layoutable.WidthProperty, new TemplateBinding(Layoutable.WidthProperty));
                 border.Bind(Layoutable.HeightProperty, new TemplateBinding(Layoutable.HeightProperty));
                 border.SetValue(Layoutable.HorizontalAlignmentProperty, HorizontalAlignment.Center, BindingPriority.Template);

@@ -29,7 +29,7 @@ public partial class App : Application
         {
             Setters = {
                 new Setter(TemplatedControl.ForegroundProperty, new DynamicResourceExtension("TextControlButtonForeground")),
-                new Setter(TemplatedControl.BackgroundProperty, new ImmutableSolidColorBrush(0x00FFFFFFu)),
+                new Setter(TemplatedControl.BackgroundProperty, new ImmutableSolidColorBrush(Colors.Transparent)),
                 new Setter(TemplatedControl.BorderBrushProperty, new DynamicResourceExtension("TextControlButtonBorderBrush")),
                 new Setter(TemplatedControl.BorderThicknessProperty, new Thickness(0)),
                 new Setter(TemplatedControl.TemplateProperty, new FuncControlTemplate((parent, scope) =>

@@ -117,7 +117,7 @@ namespace ULauncher
 
         public static IBrush CreateDarkAccentBrush() => new SolidColorBrush { Color = Color.FromUInt32(0xFF005C6E) };
 
-        public static IBrush CreateTransparentBrush() => new SolidColorBrush { Color = Color.FromUInt32(0x00FFFFFF) };
+        public static IBrush CreateTransparentBrush() => new SolidColorBrush { Color = Colors.Transparent };
 
         public static IBrush CreateGrayBrush() => new SolidColorBrush { Color = Color.FromUInt32(0xFF262626) };
 

@@ -13,7 +13,7 @@ namespace ULauncher;
 
 public partial class App
 {
-    private const Symbol TextControlButtonSymbol = (Symbol)0xF805E;
+    private const Symbol TextControlButtonSymbol = Symbol.Dismiss;
 
     /// <summary>
     /// Theme for the small buttons placed inside text fields.

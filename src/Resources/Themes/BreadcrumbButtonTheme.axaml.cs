@@ -157,12 +157,12 @@ partial class App
             currentPressed.Add(new Setter
             {
                 Property = ContentPresenter.BackgroundProperty,
-                Value = new ImmutableSolidColorBrush(0x00FFFFFFu)
+                Value = new ImmutableSolidColorBrush(Colors.Transparent)
             });
             currentPressed.Add(new Setter
             {
                 Property = ContentPresenter.BorderBrushProperty,
-                Value = new ImmutableSolidColorBrush(0x00FFFFFFu)
+                Value = new ImmutableSolidColorBrush(Colors.Transparent)
             });
             EndStyle(lastItem, currentPressed);
 
