@@ -75,7 +75,7 @@ namespace ULauncher
             {
                 var locator = VelopackLocator.Current;
                 var loc = locator.RootAppDir;
-                var currPID = locator.AppContentDir;
+                var contentDir = locator.AppContentDir;
             }
 
 #if WINDOWS
