@@ -47,7 +47,7 @@ public static partial class Actions
 
         void FetchReleases()
         {
-            Http _client = new();
+            Http client = new();
 
             async void OnSuccess(string response)
             {
@@ -79,20 +79,20 @@ public static partial class Actions
                             new VelopackAsset { PackageId = r.Identifier, Version = SemanticVersion.Parse(r.Version), Size = r.FileSize, FileName = r.Url, Type = VelopackAssetType.Full })];
 
                         // create the update info
-                        GithubSource _source = new(
+                        GithubSource source = new(
                             $"https://api.github.com/repos/{GIT_USER}/{GIT_REPO}",
                             null,
                             false);
 
-                        UpdateManager _manager = new(_source);
+                        UpdateManager manager = new(source);
                         LatestRelease = new UpdateInfo
                         (
                             assets[channelIndex],
                             false,
-                            _manager.CurrentVersion is not null
+                            manager.CurrentVersion is not null
                                 ? new VelopackAsset
                                 {
-                                    Version = _manager.CurrentVersion,
+                                    Version = manager.CurrentVersion,
                                     Type = VelopackAssetType.Full,
                                 }
                                 : null
@@ -139,7 +139,7 @@ public static partial class Actions
                 }
             }
 
-            _client.SendRequest(APIEndpoint.Releases, onSuccess: OnSuccess);
+            client.SendRequest(APIEndpoint.Releases, onSuccess: OnSuccess);
         }
     }
 }
